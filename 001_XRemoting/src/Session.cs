@@ -1,10 +1,19 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Configuration;
+using System.Net;
+using System.Text;
+using System.Threading;
 using System.Web;
+using System.Xml;
 
 using XRemoting.Push;
-using XRemoting.Utilities;
 using XRemoting.Snapshot.IO;
 using XRemoting.Data;
+using XRemoting.Flow;
+using XRemoting.Snapshot;
 using XRemoting.Commons.ConstantsAndEnumerations;
 using ICSharpCode.SharpZipLib.Zip;
 
@@ -222,5 +231,338 @@ namespace XRemoting {
 	public enum OrderExecutionMode {
 		RealMode,
 		VirtualMode
+	}
+
+	/// <summary>
+	/// Pages of the server, in the order of Session.Pages.
+	/// </summary>
+	internal enum XRemotingPages {
+		Login,
+		Logout,
+		Request
+	}
+
+	/// <summary>
+	/// Execution mode of the session, in the order of OrderExecutionMode.
+	/// </summary>
+	internal enum XRemotingModes {
+		REAL,
+		VIRTUAL
+	}
+
+	/// <summary>
+	/// The session with the server: login in two steps, the requests, the snapshots and the push feed.
+	/// </summary>
+	public static class Session {
+		private const string SERVER_SETTING = "XRemotingServer";
+		private const int HEARTBEAT_INTERVAL = 10000;
+
+		private const string FORM_STEP = "Step";
+		private const string FORM_CODE = "Code";
+		private const string FORM_BIRTHDATE = "BirthDate";
+		private const string FORM_PIN = "Pin";
+		private const string FORM_LICENCE = "Licence";
+		private const string FORM_CHAR1 = "Char1";
+		private const string FORM_CHAR2 = "Char2";
+		private const string FORM_TOKEN = "Token";
+		private const string FORM_REQUEST_TYPE = "TipoRichiesta";
+		private const string FORM_STOCK_CODE = "StockCode";
+		private const string FORM_MARKET_CODE = "MarketCode";
+
+		private static readonly string[] pages = { "/Login.aspx", "/Logout.aspx", "/Request.aspx" };
+		private static readonly CookieContainer cookies = new CookieContainer();
+
+		private static XRemotingModes executionMode;
+		private static IWebProxy proxy;
+		private static string licence;
+		private static string relativePath;
+		private static bool loggedIn;
+		private static string ids;
+		private static string gls;
+		private static string internetCode;
+		private static string informativaTrading;
+		private static XmlDocument userState;
+		private static UserStateManager userStateInfo;
+		private static List<MarketDefinition> supportedMarkets = new List<MarketDefinition>();
+		private static PushLink pushLink;
+		private static PushSubscribeBag pushBag;
+		private static Timer heartbeat;
+
+		public static void Init(OrderExecutionMode mode) {
+			executionMode = (XRemotingModes)mode;
+		}
+
+		public static void LicenceInjection(string licenceKey) {
+			licence = licenceKey;
+		}
+
+		public static IWebProxy Proxy {
+			get { return proxy; }
+			set { proxy = value; }
+		}
+
+		public static bool LoggedIn {
+			get { return loggedIn; }
+		}
+
+		public static string InformativaTrading {
+			get { return informativaTrading; }
+		}
+
+		public static List<MarketDefinition> SupportedMarkets {
+			get { return supportedMarkets; }
+		}
+
+		public static UserStateManager UserStateInfo {
+			get { return userStateInfo; }
+		}
+
+		internal static XmlDocument UserState {
+			get { return userState; }
+		}
+
+		internal static XRemotingModes ExecutionMode {
+			get { return executionMode; }
+		}
+
+		internal static string Ids {
+			get { return ids; }
+		}
+
+		internal static string Gls {
+			get { return gls; }
+		}
+
+		internal static string InternetCode {
+			get { return internetCode; }
+		}
+
+		internal static string[] Pages {
+			get { return pages; }
+		}
+
+		/// <summary>
+		/// Base address of the server, from the appSettings of the running program.
+		/// </summary>
+		internal static string RelativePath {
+			get {
+				if (relativePath == null)
+					relativePath = ConfigurationManager.AppSettings[SERVER_SETTING];
+				return relativePath;
+			}
+			set { relativePath = value; }
+		}
+
+		/// <summary>
+		/// Posts the form (urlencoded) with the session cookie and the proxy.
+		/// </summary>
+		internal static WebRequest BuildRequest(string url, NameValueCollection form) {
+			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
+			request.Method = "POST";
+			request.ContentType = "application/x-www-form-urlencoded";
+			request.CookieContainer = cookies;
+			if (proxy != null) request.Proxy = proxy;
+			StringBuilder body = new StringBuilder();
+			foreach (string key in form.AllKeys)
+				foreach (string value in form.GetValues(key)) {
+					if (body.Length > 0) body.Append('&');
+					body.Append(HttpUtility.UrlEncode(key)).Append('=').Append(HttpUtility.UrlEncode(value));
+				}
+			byte[] data = Encoding.UTF8.GetBytes(body.ToString());
+			request.ContentLength = data.Length;
+			using (System.IO.Stream stream = request.GetRequestStream())
+				stream.Write(data, 0, data.Length);
+			return request;
+		}
+
+		private static XRemotingResponseCollection Post(XRemotingPages page, NameValueCollection form) {
+			XRemotingResponseCollection responses;
+			using (WebResponse response = BuildRequest(RelativePath + pages[(int)page], form).GetResponse())
+				responses = new XRemotingResponseCollection(response);
+			foreach (XRemotingResponse response in responses)
+				if (response.Type == ResponseContentTypes.Error)
+					throw (XRemotingServerException)response.Data;
+			return responses;
+		}
+
+		/// <summary>
+		/// Step 1 sends code, birth date and PIN and fills mode, positions and retries;
+		/// step 2 sends the two password characters or the token and opens the push link.
+		/// </summary>
+		public static void Login(LoginBag bag) {
+			NameValueCollection form = new NameValueCollection();
+			form.Add(FORM_STEP, bag.LoginStep.ToString());
+			form.Add(FORM_CODE, bag.UserName);
+			form.Add(FORM_BIRTHDATE, bag.BirthDay.ToString("yyyyMMdd"));
+			form.Add(FORM_PIN, bag.Pin);
+			form.Add(FORM_LICENCE, licence ?? string.Empty);
+			if (bag.LoginStep == 2) {
+				if (bag.LoginMode == LoginMode.LoginWithPassword) {
+					form.Add(FORM_CHAR1, bag.FirstCharacterOfPassword.ToString());
+					form.Add(FORM_CHAR2, bag.SecondCharacterOfPassword.ToString());
+				} else
+					form.Add(FORM_TOKEN, bag.TokenPassword ?? string.Empty);
+			}
+			XRemotingResponseCollection responses;
+			try {
+				responses = Post(XRemotingPages.Login, form);
+			} catch (XRemotingServerException ex) {
+				bag.InternalServerErrorMessage = ex.Message;
+				throw;
+			}
+			bag.InternalServerErrorMessage = null;
+			NameValueCollection values = responses[0].GetSimpleNameValueResponse();
+			if (bag.LoginStep == 1) {
+				bag.InternalLoginMode = values["Mode"] == "TOKEN" ? LoginMode.LoginWithToken : LoginMode.LoginWithPassword;
+				bag.InternalFirstCharacterPosition = int.Parse(values["Position1"] ?? "0");
+				bag.InternalSecondCharacterPosition = int.Parse(values["Position2"] ?? "0");
+				bag.InternalNumberOfAdmittedRetry = int.Parse(values["Retry"] ?? "0");
+				bag.InternalLoginStep = 2;
+				return;
+			}
+			ids = values["Ids"];
+			gls = values["Gls"];
+			internetCode = values["InternetCode"];
+			informativaTrading = values["InformativaTrading"];
+			supportedMarkets = new List<MarketDefinition>();
+			string[] markets = values.GetValues("Market");
+			if (markets != null)
+				foreach (string market in markets) {
+					string[] parts = market.Split('|');
+					supportedMarkets.Add(new MarketDefinition(parts[0], parts.Length > 1 ? parts[1] : parts[0]));
+				}
+			userState = new XmlDocument();
+			userState.LoadXml(responses[1].Data.ToString());
+			userStateInfo = new UserStateManager();
+			userStateInfo.Init();
+			OpenPush(int.Parse(values["PushPort"]));
+			bag.InternalLoginStep = 1;
+			loggedIn = true;
+		}
+
+		private static void OpenPush(int port) {
+			IPAddress host = null;
+			foreach (IPAddress address in Dns.GetHostAddresses(new Uri(RelativePath).Host))
+				if (address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork) host = address;
+			pushLink = new PushLink(new IPEndPoint(host, port));
+			pushLink.PushEventIncoming += PushEventIncoming;
+			pushLink.Connect();
+			pushBag = new PushSubscribeBag();
+			pushBag.SubscribeChanged += pushLink.ChangeSubscribe;
+			heartbeat = new Timer(pushLink.SendHeartbeat, null, HEARTBEAT_INTERVAL, HEARTBEAT_INTERVAL);
+		}
+
+		public static void Logout() {
+			if (!loggedIn) return;
+			loggedIn = false;
+			if (heartbeat != null) heartbeat.Dispose();
+			if (pushLink != null) pushLink.Close();
+			try {
+				Post(XRemotingPages.Logout, new NameValueCollection());
+			} catch (WebException) { }
+		}
+
+		public static AutoDispatchQueue CreateAutoDispatchQueue(AutoDispatchQueue.MessageDequeuedDelegate messageDequeued) {
+			return new AutoDispatchQueue(messageDequeued);
+		}
+
+		/// <summary>
+		/// Asks the snapshot of the instruments; Snapshot modes queue it, Refresh modes join the push feed.
+		/// </summary>
+		public static Subscription SubscribeInfo(SubscriptionType type, SubscribeUpdateModes mode, MessageQueue queue, List<InstrumentKey> instruments) {
+			Subscription subscription = new Subscription(type, mode, instruments, queue, null);
+			NameValueCollection form = new NameValueCollection();
+			foreach (InstrumentKey instrument in instruments) {
+				form.Add(FORM_STOCK_CODE, instrument.StockCode);
+				form.Add(FORM_MARKET_CODE, instrument.MarketCode);
+			}
+			RequestSnapshot(subscription, form);
+			return subscription;
+		}
+
+		private static void RequestSnapshot(Subscription subscription, NameValueCollection form) {
+			form.Add(FORM_REQUEST_TYPE, GetRequestType(subscription.Type).ToString());
+			subscription.Snapshot = (SnapshotResponse)Post(XRemotingPages.Request, form)[0].Data;
+			if (subscription.UpdateMode != SubscribeUpdateModes.Refresh) {
+				subscription.Queue.Enqueue(new Message(MessageTypes.SnapshotStart));
+				foreach (Row row in subscription.Snapshot.Rows)
+					subscription.Queue.Enqueue(CreateMessage(subscription, row, MessageTypes.SnapshotUpdate, null));
+				subscription.Queue.Enqueue(new Message(MessageTypes.SnapshotEnd));
+			}
+			if (subscription.UpdateMode != SubscribeUpdateModes.Snapshot)
+				SubscribePush(subscription);
+		}
+
+		private static RequestType GetRequestType(SubscriptionType type) {
+			switch (type) {
+				case SubscriptionType.Anagraphy: return RequestType.REMOTING_ANAGRAPHY;
+				case SubscriptionType.Price: return RequestType.REMOTING_PRICE;
+				case SubscriptionType.Book: return RequestType.REMOTING_BOOK;
+				case SubscriptionType.ExtendedBook: return RequestType.REMOTING_EXTENDED_BOOK;
+				case SubscriptionType.Closure: return RequestType.REMOTING_CLOSURE;
+				case SubscriptionType.Search: return RequestType.REMOTING_SEARCH;
+				case SubscriptionType.TradeExecutions: return RequestType.REMOTING_TRADE_EXECUTIONS;
+				case SubscriptionType.Series: return RequestType.REMOTING_SERIES;
+				case SubscriptionType.OrderStatus: return RequestType.REMOTING_ORDER_STATUS;
+				case SubscriptionType.Portfolio: return RequestType.REMOTING_PORTFOLIO;
+				case SubscriptionType.ProfitLoss: return RequestType.REMOTING_PROFIT_LOSS;
+				case SubscriptionType.Message: return RequestType.REMOTING_MESSAGES_EXTENDED;
+				default: throw new ArgumentOutOfRangeException("type");
+			}
+		}
+
+		/// <summary>
+		/// A message with the row's fields, or with the key fields and the pushed values of the event's tags.
+		/// </summary>
+		private static Message CreateMessage(Subscription subscription, Row row, MessageTypes type, Hashtable pushed) {
+			List<Field> fields = new List<Field>();
+			foreach (Field structure in subscription.FieldsStructure) {
+				Field field = subscription.GetFieldCopyByStructure(structure.Name);
+				if (field == null || fields.Exists(delegate(Field f) { return f.Name == field.Name; })) continue;
+				string value = null;
+				switch (field.Name) {
+					case "StockCode": value = row.StockCode; break;
+					case "MarketCode": value = row.MarketCode; break;
+					case "PushCode": value = row.PushCode; break;
+					case "InfoProfile": value = ((int)row.RowFlags.Profile).ToString(); break;
+					case "IsPushEnabled": value = row.RowFlags.IsPushEnabled ? "1" : "0"; break;
+					case "BookLevels": value = row.RowFlags.BookLevels.ToString(); break;
+					default:
+						if (pushed != null) {
+							if (field.FieldPushInfo.Tag != null && pushed.ContainsKey(field.FieldPushInfo.Tag.ToUpper()))
+								value = pushed[field.FieldPushInfo.Tag.ToUpper()].ToString();
+						} else if (row.Parent.ContainsColumn(field.Name)) {
+							int index = row.Parent.GetOrdinal(field.Name);
+							value = row.Parent.Columns[index].IsMultiple ? String.Join("~", row.GetStringArray(index)) : row.GetString(index);
+						}
+						break;
+				}
+				if (value == null) continue;
+				field.SetContent(value);
+				fields.Add(field);
+			}
+			return new Message(type, fields);
+		}
+
+		private static void PushEventIncoming(PushMessage pushMessage) {
+			Hashtable content = pushMessage.GetContent();
+			foreach (Subscription subscription in pushBag.GetSubscriptionByPushMessage(pushMessage, content)) {
+				Row row = subscription.Snapshot.Rows.GetByPushCode(content[PushMessage.KEY_FIELD_VALUE_COLLECTION].ToString());
+				if (row != null && !subscription.Queue.IsDisposed)
+					subscription.Queue.Enqueue(CreateMessage(subscription, row, MessageTypes.RefreshUpdate, content));
+			}
+		}
+
+		/// <summary>
+		/// Takes the subscription out of the push feed; a snapshot-only subscription, or null, is not in it.
+		/// </summary>
+		public static void UnsubscribeInfo(Subscription subscription) {
+			if (subscription != null && pushBag != null && pushBag.List.ContainsKey(subscription))
+				pushBag.Remove(subscription);
+		}
+
+		public static void SubscribePush(Subscription subscription) {
+			pushBag.Add(subscription);
+		}
 	}
 }

@@ -3,7 +3,6 @@ using System;
 using XRemoting;
 using XRemoting.Data;
 using XRemoting.Commons;
-using XRemoting.Commons.Logs;
 using XRemoting.Commons.ConstantsAndEnumerations;
 
 

@@ -327,7 +327,7 @@ namespace XRemoting.Data
             {
                 // Insert needs a prepared id plus an error level of Ok, or Warning that has been
                 // accepted. Error, and the initial Undefined, block it.
-                return !string.IsNullOrEmpty(_preparedOrderId) && (_errorLevel == ErrorLevelType.Ok ||
+                return !string.IsNullOrEmpty(_preparedOrderId) && (_errorLevel == ErrorLevelType.Ready ||
                     (_errorLevel == ErrorLevelType.Warning && _isWarningAccepted));
             }
         }
@@ -341,7 +341,7 @@ namespace XRemoting.Data
             {
                 // Modify needs both the prepared id and the existing order code, under the same
                 // error-level rule as insert.
-                return !string.IsNullOrEmpty(_preparedOrderId) && !string.IsNullOrEmpty(_orderCode) && (_errorLevel == ErrorLevelType.Ok ||
+                return !string.IsNullOrEmpty(_preparedOrderId) && !string.IsNullOrEmpty(_orderCode) && (_errorLevel == ErrorLevelType.Ready ||
                     (_errorLevel == ErrorLevelType.Warning && _isWarningAccepted));
             }
         }
@@ -354,7 +354,7 @@ namespace XRemoting.Data
             get
             {
                 // Delete needs only the order code, not a prepared id.
-                return !string.IsNullOrEmpty(_orderCode) && (_errorLevel == ErrorLevelType.Ok ||
+                return !string.IsNullOrEmpty(_orderCode) && (_errorLevel == ErrorLevelType.Ready ||
                     (_errorLevel == ErrorLevelType.Warning && _isWarningAccepted));
             }
         }

@@ -117,7 +117,7 @@ namespace XRemoting.Data
             // 12,5 becomes 12.5.
             outboundParams.Add(FORM_ORDER_LPR, order.Price.ToString().Replace(",", "."));
 
-            if (order.Parameter != OrderParameters.NON)
+            if (order.Parameter != OrderParameters.NO_PARAMETER)
             {
                 outboundParams.Add(FORM_ORDER_PARAMETER, order.Parameter.ToString());
 

@@ -58,9 +58,9 @@ namespace XRemoting.Flow
         /// </summary>
         protected void CheckPolicy()
         {
-            // The Limit policy type never discards, and a discard happens only when Count is
+            // The NeverDiscard policy type never discards, and a discard happens only when Count is
             // strictly greater than Limit.
-            if (policy.PolicyType != QueuePolicyType.Limit)
+            if (policy.PolicyType != QueuePolicyType.NeverDiscard)
             {
                 if (queue.Count > policy.Limit)
                 {

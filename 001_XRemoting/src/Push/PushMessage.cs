@@ -31,6 +31,11 @@ namespace XRemoting.Push
             this.content = contentParam;
         }
 
+        internal PushMessage(SupportedMessageTypes messageTypeParam, SupportedMessagesContentModes contentModeParam, SupportedMessagesContentTypes contentTypeParam, int serviceIDParam)
+            : this(messageTypeParam, contentModeParam, contentTypeParam, serviceIDParam, new byte[0])
+        {
+        }
+
         private PushMessage()
         {
         }

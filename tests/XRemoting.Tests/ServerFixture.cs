@@ -1,0 +1,73 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using Xunit;
+using XRemoting.Data;
+using XRemoting.Flow;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace XRemoting.Tests
+{
+    /// <summary>
+    /// The stand-in server, started once for the tests on the port of the tests' App.config.
+    /// </summary>
+    public class ServerFixture : IDisposable
+    {
+        public readonly XRemotingServer.Server Server;
+
+        public ServerFixture()
+        {
+            Server = new XRemotingServer.Server(18180, AppDomain.CurrentDomain.BaseDirectory);
+            Server.Start();
+        }
+
+        public void Dispose()
+        {
+            Session.Logout();
+            Server.Stop();
+        }
+
+        public static LoginBag Login(string code, string birthDate, string pin, string secret)
+        {
+            Session.Logout();
+            Session.Init(OrderExecutionMode.RealMode);
+            LoginBag bag = new LoginBag { UserName = code, BirthDay = DateTime.ParseExact(birthDate, "yyyyMMdd", null), Pin = pin };
+            Session.Login(bag);
+            if (bag.LoginMode == LoginMode.LoginWithPassword)
+            {
+                bag.FirstCharacterOfPassword = secret[bag.FirstCharacterPosition - 1];
+                bag.SecondCharacterOfPassword = secret[bag.SecondCharacterPosition - 1];
+            }
+            else
+                bag.TokenPassword = secret;
+            Session.Login(bag);
+            return bag;
+        }
+    }
+
+    /// <summary>
+    /// Collects the messages a queue dispatches, and waits for them.
+    /// </summary>
+    public class Collector
+    {
+        public readonly List<Message> Messages = new List<Message>();
+
+        public void Add(Message message)
+        {
+            lock (Messages) { Messages.Add(message); Monitor.PulseAll(Messages); }
+        }
+
+        public Message WaitFor(Predicate<Message> match)
+        {
+            DateTime end = DateTime.Now.AddSeconds(10);
+            lock (Messages)
+                while (true)
+                {
+                    Message found = Messages.Find(match);
+                    if (found != null || DateTime.Now > end) return found;
+                    Monitor.Wait(Messages, 200);
+                }
+        }
+    }
+}
