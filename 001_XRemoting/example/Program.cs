@@ -4,6 +4,7 @@ using System.Threading;
 using XRemoting;
 using XRemoting.Data;
 using XRemoting.Flow;
+using XRemoting.Series;
 using XRemoting.Snapshot.IO;
 
 namespace XRemotingExample
@@ -11,6 +12,8 @@ namespace XRemotingExample
     /// <summary>
     /// Logs in to the server with the credentials on the command line and runs one command:
     ///   XRemotingExample CODE BIRTHDATE(yyyyMMdd) PIN PASSWORD|TOKEN price SECONDS MARKET:STOCK [MARKET:STOCK ...]
+    ///   XRemotingExample CODE BIRTHDATE PIN PASSWORD|TOKEN search MARKET TEXT [Description|Symbol|ISIN] [StartWith|Contain|Equal]
+    ///   XRemotingExample CODE BIRTHDATE PIN PASSWORD|TOKEN series MARKET:STOCK Daily|Weekly|Monthly|Minutes DAYS [MINUTES]
     /// </summary>
     public static class Program
     {
@@ -62,6 +65,32 @@ namespace XRemotingExample
                     Thread.Sleep(int.Parse(args[5]) * 1000);
                     Session.UnsubscribeInfo(subscription);
                     subscription.Queue.Dispose();
+                    break;
+                case "search":
+                    ManualResetEvent end = new ManualResetEvent(false);
+                    Subscription search = Session.StockSearch(args[5], args[6],
+                        args.Length > 7 ? (SearchTypeEnum)Enum.Parse(typeof(SearchTypeEnum), args[7]) : SearchTypeEnum.Description,
+                        args.Length > 8 ? (SearchModeEnum)Enum.Parse(typeof(SearchModeEnum), args[8]) : SearchModeEnum.StartWith,
+                        AfterHourEnum.AllSession, Session.CreateAutoDispatchQueue(delegate(Message message)
+                        {
+                            if (message.MessageType == MessageTypes.SnapshotUpdate)
+                                Console.WriteLine("{0} {1} {2} {3}", message.Fields["MarketCode"].Content, message.Fields["StockCode"].Content,
+                                    message.Fields["PushCode"].Content, message.Fields["DESCRIPTION"].Content);
+                            if (message.MessageType == MessageTypes.SnapshotEnd) end.Set();
+                        }));
+                    end.WaitOne(10000);
+                    search.Queue.Dispose();
+                    break;
+                case "series":
+                    AdditionalSubscriptionParameters parameters = new AdditionalSubscriptionParameters();
+                    parameters.SerieType = (SeriesType)Enum.Parse(typeof(SeriesType), args[6]);
+                    parameters.SeriesStartDate = DateTime.Today.AddDays(-int.Parse(args[7]));
+                    parameters.SeriesEndDate = DateTime.Today;
+                    parameters.MinutesFrame = args.Length > 8 ? int.Parse(args[8]) : 0;
+                    parameters.SeriesInterpoled = parameters.SerieType == SeriesType.Minutes;
+                    using (Serie serie = Session.GetSerie(new InstrumentKey(args[5].Split(':')[1], args[5].Split(':')[0]), parameters, SubscribeUpdateModes.Snapshot))
+                        foreach (Frame frame in serie)
+                            Console.WriteLine(frame);
                     break;
                 default:
                     Console.WriteLine("Unknown command: " + command);

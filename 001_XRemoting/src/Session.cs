@@ -13,6 +13,7 @@ using XRemoting.Push;
 using XRemoting.Snapshot.IO;
 using XRemoting.Data;
 using XRemoting.Flow;
+using XRemoting.Series;
 using XRemoting.Snapshot;
 using XRemoting.Commons.ConstantsAndEnumerations;
 using ICSharpCode.SharpZipLib.Zip;
@@ -471,26 +472,80 @@ namespace XRemoting {
 		/// </summary>
 		public static Subscription SubscribeInfo(SubscriptionType type, SubscribeUpdateModes mode, MessageQueue queue, List<InstrumentKey> instruments) {
 			Subscription subscription = new Subscription(type, mode, instruments, queue, null);
+			RequestSnapshot(subscription, InstrumentsForm(instruments));
+			if (mode != SubscribeUpdateModes.Refresh)
+				QueueSnapshot(subscription);
+			if (mode != SubscribeUpdateModes.Snapshot)
+				SubscribePush(subscription);
+			return subscription;
+		}
+
+		/// <summary>
+		/// Searches the instruments of a market and queues the rows found as a snapshot.
+		/// </summary>
+		public static Subscription StockSearch(string market, string text, SearchTypeEnum searchType, SearchModeEnum searchMode, AfterHourEnum afterHour, MessageQueue queue) {
+			SearchFilter filter = new SearchFilter();
+			filter.Market = market;
+			filter.Text2Search = text;
+			filter.SearchType = searchType;
+			filter.SearchMode = searchMode;
+			filter.AfterHour = afterHour;
+			Subscription subscription = new Subscription(SubscriptionType.Search, SubscribeUpdateModes.Snapshot, queue, filter);
+			NameValueCollection form = new NameValueCollection();
+			form.Add(FORM_MARKET_CODE, market);
+			form.Add("Text", text);
+			form.Add("SearchType", searchType.ToString());
+			form.Add("SearchMode", searchMode.ToString());
+			form.Add("AfterHour", afterHour.ToString());
+			RequestSnapshot(subscription, form);
+			QueueSnapshot(subscription);
+			return subscription;
+		}
+
+		/// <summary>
+		/// Loads the series of the instrument for the date range; a refresh mode keeps it updated by the push feed.
+		/// </summary>
+		public static Serie GetSerie(InstrumentKey instrument, AdditionalSubscriptionParameters parameters, SubscribeUpdateModes mode) {
+			Serie serie = new Serie(parameters.SerieType, parameters.SeriesInterpoled, instrument,
+				parameters.SerieType == SeriesType.Minutes ? parameters.MinutesFrame : 1,
+				parameters.SeriesStartDailyRangeTime, parameters.SeriesEndDailyRangeTime);
+			serie.Subscribe = new Subscription(SubscriptionType.Series, mode, new InstrumentKey[] { instrument }, serie.PushMessagesQueue, parameters);
+			NameValueCollection form = InstrumentsForm(serie.Subscribe.Instruments);
+			form.Add("SerieType", parameters.SerieType.ToString());
+			form.Add("MinutesFrame", parameters.MinutesFrame.ToString());
+			form.Add("Interpoled", parameters.SeriesInterpoled ? "1" : "0");
+			form.Add("StartDate", parameters.SeriesStartDate.ToString("yyyyMMdd"));
+			form.Add("EndDate", parameters.SeriesEndDate.ToString("yyyyMMdd"));
+			form.Add("StartTime", parameters.SeriesStartDailyRangeTime.ToString());
+			form.Add("EndTime", parameters.SeriesEndDailyRangeTime.ToString());
+			RequestSnapshot(serie.Subscribe, form);
+			serie.Init(serie.Subscribe.Snapshot);
+			if (mode != SubscribeUpdateModes.Snapshot) {
+				SubscribePush(serie.Subscribe);
+				serie.StartDequeue();
+			}
+			return serie;
+		}
+
+		private static NameValueCollection InstrumentsForm(List<InstrumentKey> instruments) {
 			NameValueCollection form = new NameValueCollection();
 			foreach (InstrumentKey instrument in instruments) {
 				form.Add(FORM_STOCK_CODE, instrument.StockCode);
 				form.Add(FORM_MARKET_CODE, instrument.MarketCode);
 			}
-			RequestSnapshot(subscription, form);
-			return subscription;
+			return form;
 		}
 
 		private static void RequestSnapshot(Subscription subscription, NameValueCollection form) {
 			form.Add(FORM_REQUEST_TYPE, GetRequestType(subscription.Type).ToString());
 			subscription.Snapshot = (SnapshotResponse)Post(XRemotingPages.Request, form)[0].Data;
-			if (subscription.UpdateMode != SubscribeUpdateModes.Refresh) {
-				subscription.Queue.Enqueue(new Message(MessageTypes.SnapshotStart));
-				foreach (Row row in subscription.Snapshot.Rows)
-					subscription.Queue.Enqueue(CreateMessage(subscription, row, MessageTypes.SnapshotUpdate, null));
-				subscription.Queue.Enqueue(new Message(MessageTypes.SnapshotEnd));
-			}
-			if (subscription.UpdateMode != SubscribeUpdateModes.Snapshot)
-				SubscribePush(subscription);
+		}
+
+		private static void QueueSnapshot(Subscription subscription) {
+			subscription.Queue.Enqueue(new Message(MessageTypes.SnapshotStart));
+			foreach (Row row in subscription.Snapshot.Rows)
+				subscription.Queue.Enqueue(CreateMessage(subscription, row, MessageTypes.SnapshotUpdate, null));
+			subscription.Queue.Enqueue(new Message(MessageTypes.SnapshotEnd));
 		}
 
 		private static RequestType GetRequestType(SubscriptionType type) {

@@ -152,7 +152,7 @@ namespace XRemotingServer
             lock (pushClients) clients = new List<PushClient>(pushClients);
             foreach (PushClient client in clients)
                 foreach (KeyValuePair<int, string[]> service in new Dictionary<int, string[]> {
-                    { (int)SupportedClientServices.PriceInfo, PriceFields },
+                    { (int)SupportedClientServices.PriceInfo, PricePushFields },
                     { (int)SupportedClientServices.Book, BookFields(5) },
                     { (int)SupportedClientServices.BookExtended, BookFields(10) } })
                 {

@@ -22,7 +22,7 @@ namespace XRemotingServer
     {
         public string StockCode, MarketCode, PushCode, Description, Isin, Symbol;
         public double Reference, Tick, Last, Open, Max, Min, Countervalue;
-        public int Volume, Contracts, Trend;
+        public int Volume, Contracts, Trend, QuantityLast;
         public DateTime TimeLast;
 
         public int Decimals
@@ -43,6 +43,8 @@ namespace XRemotingServer
         private const string SEPARATOR = "|\r\n\r\n";
         private const int DEFLATE_ABOVE = 8192;
         public static readonly string[] PriceFields = { "PHASE", "STATUS", "OPEN_QUANTITY", "OPEN_PRICE", "VARIATION_OPEN_PRICE", "IMBALANCE", "LAST", "VOLUME", "COUNTERVALUE", "CONTRACTS", "VARIATION", "MAX_PRICE", "MIN_PRICE", "TIME_LAST", "BID_PRICE_1", "ASK_PRICE_1", "TREND" };
+
+        private static readonly string[] PricePushFields = new List<string>(PriceFields) { "QTY_LAST" }.ToArray();
 
         private readonly int port;
         private readonly HttpListener listener = new HttpListener();
@@ -128,7 +130,9 @@ namespace XRemotingServer
                     i.Volume += qty;
                     i.Contracts++;
                     i.Countervalue += qty * i.Last;
+                    i.QuantityLast = qty;
                     i.TimeLast = DateTime.Now;
+                    Record(i, qty);
                     Publish(i);
                 }
         }
@@ -153,6 +157,7 @@ namespace XRemotingServer
                 case "VOLUME": return i.Volume.ToString();
                 case "COUNTERVALUE": return Format(Math.Round(i.Countervalue, 2));
                 case "CONTRACTS": return i.Contracts.ToString();
+                case "QTY_LAST": return i.QuantityLast.ToString();
                 case "VARIATION": return Format(Math.Round((i.Last - i.Reference) / i.Reference * 100, 2));
                 case "MAX_PRICE": return Format(i.Max);
                 case "MIN_PRICE": return Format(i.Min);
@@ -360,6 +365,10 @@ namespace XRemotingServer
                     return new[] { Snapshot(BookFields(5), 1, Find(form), 5) };
                 case "REMOTING_EXTENDED_BOOK":
                     return new[] { Snapshot(BookFields(10), 6, Find(form), 10) };
+                case "REMOTING_SEARCH":
+                    return new[] { SearchSnapshot(Search(form["MarketCode"], form["Text"], form["SearchType"], form["SearchMode"])) };
+                case "REMOTING_SERIES":
+                    return new[] { SeriesSnapshot(form) };
                 default:
                     return new[] { Error("Richiesta non supportata: " + form["TipoRichiesta"]) };
             }

@@ -46,6 +46,11 @@ namespace XRemoting.Tests
         }
     }
 
+    [CollectionDefinition("Server")]
+    public class ServerCollection : ICollectionFixture<ServerFixture>
+    {
+    }
+
     /// <summary>
     /// Collects the messages a queue dispatches, and waits for them.
     /// </summary>

@@ -6,7 +6,8 @@ using XRemoting.Snapshot.IO;
 
 namespace XRemoting.Tests
 {
-    public class SessionTests : IClassFixture<ServerFixture>
+    [Collection("Server")]
+    public class SessionTests
     {
         private readonly ServerFixture fixture;
 
