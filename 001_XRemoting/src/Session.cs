@@ -285,6 +285,9 @@ namespace XRemoting {
 		private static XmlDocument userState;
 		private static UserStateManager userStateInfo;
 		private static List<MarketDefinition> supportedMarkets = new List<MarketDefinition>();
+		private static OrderManager orderManager;
+		private static BalanceManager balanceManager;
+		private static OrderExtraInfo orderExtraInfo;
 		private static PushLink pushLink;
 		private static PushSubscribeBag pushBag;
 		private static Timer heartbeat;
@@ -316,6 +319,18 @@ namespace XRemoting {
 
 		public static UserStateManager UserStateInfo {
 			get { return userStateInfo; }
+		}
+
+		public static OrderManager OrderManager {
+			get { return orderManager; }
+		}
+
+		public static BalanceManager BalanceManager {
+			get { return balanceManager; }
+		}
+
+		public static OrderExtraInfo OrderExtraInfo {
+			get { return orderExtraInfo; }
 		}
 
 		internal static XmlDocument UserState {
@@ -436,6 +451,9 @@ namespace XRemoting {
 			userState.LoadXml(responses[1].Data.ToString());
 			userStateInfo = new UserStateManager();
 			userStateInfo.Init();
+			orderManager = new OrderManager();
+			balanceManager = new BalanceManager();
+			orderExtraInfo = new OrderExtraInfo();
 			OpenPush(int.Parse(values["PushPort"]));
 			bag.InternalLoginStep = 1;
 			loggedIn = true;

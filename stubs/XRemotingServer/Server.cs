@@ -47,6 +47,7 @@ namespace XRemotingServer
         private static readonly string[] PricePushFields = new List<string>(PriceFields) { "QTY_LAST" }.ToArray();
 
         private readonly int port;
+        private readonly string dataFolder;
         private readonly HttpListener listener = new HttpListener();
         private readonly Dictionary<string, LoginSession> sessions = new Dictionary<string, LoginSession>();
         private readonly Dictionary<string, LoginSession> pendingLogins = new Dictionary<string, LoginSession>();
@@ -57,9 +58,10 @@ namespace XRemotingServer
         public readonly List<Instrument> Instruments = new List<Instrument>();
         public readonly List<string[]> Markets = new List<string[]>();
 
-        public Server(int portParam, string dataFolder)
+        public Server(int portParam, string dataFolderParam)
         {
             port = portParam;
+            dataFolder = dataFolderParam;
             foreach (string[] f in ReadData(Path.Combine(dataFolder, "users.txt")))
                 Users.Add(new User { Code = f[0], BirthDate = f[1], Pin = f[2], Mode = f[3], Secret = f[4], InternetCode = f[5], Cash = Number(f[6]) });
             foreach (string[] f in ReadData(Path.Combine(dataFolder, "instruments.txt")))
@@ -261,6 +263,8 @@ namespace XRemotingServer
                 }
                 else if (page == "/Request.aspx")
                     parts = Request(session, form);
+                else if (page == "/TradingExtraInfo.aspx")
+                    parts = FillCombo(form);
                 else
                     parts = new[] { Error("Pagina sconosciuta: " + page) };
             }
@@ -350,11 +354,6 @@ namespace XRemotingServer
             return new[] { KeyValue(values.ToArray()), "1~\r\n" + UserState(user) };
         }
 
-        private static string UserState(User user)
-        {
-            return "<UserState xmlns=\"urn:xremoting:userstate\"><Customer><BondAccounts/></Customer></UserState>";
-        }
-
         private string[] Request(LoginSession session, NameValueCollection form)
         {
             switch (form["TipoRichiesta"])
@@ -365,6 +364,12 @@ namespace XRemotingServer
                     return new[] { Snapshot(BookFields(5), 1, Find(form), 5) };
                 case "REMOTING_EXTENDED_BOOK":
                     return new[] { Snapshot(BookFields(10), 6, Find(form), 10) };
+                case "REMOTING_TRADING_RESPONSE":
+                    return Trading(session, form);
+                case "REMOTING_BALANCE_COMPLETE":
+                    return Balance(session, form, true);
+                case "REMOTING_BALANCE_LIQUIDITY":
+                    return Balance(session, form, false);
                 case "REMOTING_SEARCH":
                     return new[] { SearchSnapshot(Search(form["MarketCode"], form["Text"], form["SearchType"], form["SearchMode"])) };
                 case "REMOTING_SERIES":

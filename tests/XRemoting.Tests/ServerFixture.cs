@@ -28,10 +28,10 @@ namespace XRemoting.Tests
             Server.Stop();
         }
 
-        public static LoginBag Login(string code, string birthDate, string pin, string secret)
+        public static LoginBag Login(string code, string birthDate, string pin, string secret, OrderExecutionMode mode = OrderExecutionMode.RealMode)
         {
             Session.Logout();
-            Session.Init(OrderExecutionMode.RealMode);
+            Session.Init(mode);
             LoginBag bag = new LoginBag { UserName = code, BirthDay = DateTime.ParseExact(birthDate, "yyyyMMdd", null), Pin = pin };
             Session.Login(bag);
             if (bag.LoginMode == LoginMode.LoginWithPassword)

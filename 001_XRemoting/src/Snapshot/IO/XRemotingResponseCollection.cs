@@ -44,6 +44,8 @@ namespace XRemoting.Snapshot.IO
                 System.IO.StreamReader responseReader = new System.IO.StreamReader(webResponse.GetResponseStream());
                 decodedResponse = responseReader.ReadToEnd();
             }
+            // Closing the response releases its connection for the next request.
+            webResponse.Close();
 
             // Part 0, the text before the first separator, is always skipped, so the server parts
             // start at index 1. Empty parts are dropped, which moves the indexes the callers rely
