@@ -40,7 +40,7 @@ namespace BeltaVik
 					{
 						Console.WriteLine("Inizializzazione del sistema");
 
-						Session.Init(OrderExecutionMode.ZenvirelSimulation);
+						Session.Init(OrderExecutionMode.VirtualMode);
 						Session.Proxy = WebRequest.DefaultWebProxy;
 						Session.Proxy.Credentials = CredentialCache.DefaultNetworkCredentials;
 

@@ -197,8 +197,8 @@ namespace BeltaVik
                         // not stack duplicate queues.
                         if (!hashSottoscrizioni.ContainsKey(nomeStrumento))
                         {
-                            SubscriptionType subscriptionType = SubscriptionType.Strumenti;
-                            SubscribeUpdateModes subscribeUpdateMode = SubscribeUpdateModes.OnFieldValueChange;
+                            SubscriptionType subscriptionType = SubscriptionType.Price;
+                            SubscribeUpdateModes subscribeUpdateMode = SubscribeUpdateModes.SnapshotAndRefresh;
                             InstrumentKey instrumentKey = new InstrumentKey(s[1], s[2]);
                             List<InstrumentKey> listInstruments = new List<InstrumentKey>();
                             listInstruments.Add(instrumentKey);
@@ -280,18 +280,18 @@ namespace BeltaVik
                     case "M": additionalParams.SerieType = SeriesType.Monthly; additionalParams.SeriesInterpoled = false; additionalParams.SeriesStartDate = DateTime.Now.AddYears(-8); break;
                     case "W": additionalParams.SerieType = SeriesType.Weekly; additionalParams.SeriesInterpoled = false; additionalParams.SeriesStartDate = DateTime.Now.AddYears(-2); break;
                     case "D": additionalParams.SerieType = SeriesType.Daily; additionalParams.SeriesInterpoled = false; additionalParams.SeriesStartDate = DateTime.Now.AddYears(-1); break;
-                    case "4h": additionalParams.SerieType = SeriesType.Custom; additionalParams.MinutesFrame = 4 * 60; additionalParams.SeriesStartDate = DateTime.Now.AddMonths(-6); break;
-                    case "2h": additionalParams.SerieType = SeriesType.Custom; additionalParams.MinutesFrame = 2 * 60; additionalParams.SeriesStartDate = DateTime.Now.AddMonths(-2); break;
-                    case "1h": additionalParams.SerieType = SeriesType.Custom; additionalParams.MinutesFrame = 60; additionalParams.SeriesStartDate = DateTime.Now.AddMonths(-1); break;
-                    case "30m": additionalParams.SerieType = SeriesType.Custom; additionalParams.MinutesFrame = 30; additionalParams.SeriesStartDate = DateTime.Now.AddDays(-15); break;
-                    case "15m": additionalParams.SerieType = SeriesType.Custom; additionalParams.MinutesFrame = 15; additionalParams.SeriesStartDate = DateTime.Now.AddDays(-8); break;
-                    case "5m": additionalParams.SerieType = SeriesType.Custom; additionalParams.MinutesFrame = 5; additionalParams.SeriesStartDate = DateTime.Now.AddDays(-4); break;
-                    case "1m": additionalParams.SerieType = SeriesType.Custom; additionalParams.MinutesFrame = 1; additionalParams.SeriesStartDate = DateTime.Now.AddDays(-2); break;
+                    case "4h": additionalParams.SerieType = SeriesType.Minutes; additionalParams.MinutesFrame = 4 * 60; additionalParams.SeriesStartDate = DateTime.Now.AddMonths(-6); break;
+                    case "2h": additionalParams.SerieType = SeriesType.Minutes; additionalParams.MinutesFrame = 2 * 60; additionalParams.SeriesStartDate = DateTime.Now.AddMonths(-2); break;
+                    case "1h": additionalParams.SerieType = SeriesType.Minutes; additionalParams.MinutesFrame = 60; additionalParams.SeriesStartDate = DateTime.Now.AddMonths(-1); break;
+                    case "30m": additionalParams.SerieType = SeriesType.Minutes; additionalParams.MinutesFrame = 30; additionalParams.SeriesStartDate = DateTime.Now.AddDays(-15); break;
+                    case "15m": additionalParams.SerieType = SeriesType.Minutes; additionalParams.MinutesFrame = 15; additionalParams.SeriesStartDate = DateTime.Now.AddDays(-8); break;
+                    case "5m": additionalParams.SerieType = SeriesType.Minutes; additionalParams.MinutesFrame = 5; additionalParams.SeriesStartDate = DateTime.Now.AddDays(-4); break;
+                    case "1m": additionalParams.SerieType = SeriesType.Minutes; additionalParams.MinutesFrame = 1; additionalParams.SeriesStartDate = DateTime.Now.AddDays(-2); break;
                     default: return;
                 }
 
                 StringBuilder stream = new StringBuilder();
-                Serie serie = Session.GetSerie(instKey, additionalParams, SubscribeUpdateModes.Off);
+                Serie serie = Session.GetSerie(instKey, additionalParams, SubscribeUpdateModes.Snapshot);
                 foreach (Frame f in serie)
                 {
                     stream.Append(f.ToString());
