@@ -218,13 +218,13 @@ namespace BridaTra
                 XRemoting.Session.Login(loginParameter);
 
                 // Only Advanced mode carries password positions. Light mode passes empty strings.
-                if (loginParameter.LoginMode == XRemoting.LoginMode.Advanced)
+                if (loginParameter.LoginMode == XRemoting.LoginMode.LoginWithPassword)
                 {
                     pass1 = loginParameter.FirstCharacterPosition.ToString();
                     pass2 = loginParameter.SecondCharacterPosition.ToString();
                     this.Login1Complete(new LoginData(pass1, pass2, loginParameter.LoginMode, loginParameter));
                 }
-                else    if (loginParameter.LoginMode == XRemoting.LoginMode.Light)
+                else    if (loginParameter.LoginMode == XRemoting.LoginMode.LoginWithToken)
                 {
                     this.Login1Complete(new LoginData("", "", loginParameter.LoginMode, loginParameter));
                 }

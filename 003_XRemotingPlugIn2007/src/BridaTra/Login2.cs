@@ -6,7 +6,6 @@ namespace BridaTra{
     using System.Windows.Forms;
 
 	using XRemoting.Data;
-	using XRemoting.Services;
 
 	public class Login2 : System.Windows.Forms.Form
 	{

@@ -6,11 +6,11 @@ namespace BridaTra{
     using System.Runtime.InteropServices;
 
     using Excel = Microsoft.Office.Interop.Excel;
+    using Message = XRemoting.Data.Message;
 
 
     using XRemoting.Data;
     using XRemotingPlugIn2007.XTypes;
-    using XRemoting.Client;
     using XRemoting.Flow;
 
 	using XRemotingPlugIn2007;
@@ -310,16 +310,16 @@ namespace BridaTra{
 
         public static void ManageMessage(Message message, ServiceTable servTab)
         {
-            // snapshotStep is shared by all three tables. Snapshot sets it to 1 and Update resets
-            // it to 0. SnapshotRealTime messages are always pushed and move step 1 to 2.
-            // UpdateRealTime messages are pushed only at step 0, so they are dropped from a
-            // Snapshot marker until the next Update marker.
+            // snapshotStep is shared by all three tables. SnapshotStart sets it to 1 and SnapshotEnd
+            // resets it to 0. SnapshotUpdate messages are always pushed and move step 1 to 2.
+            // RefreshUpdate messages are pushed only at step 0, so they are dropped from a
+            // SnapshotStart marker until the next SnapshotEnd marker.
             switch (message.MessageType)
             {
-                case MessageTypes.Snapshot: snapshotStep = 1; break;
-                case MessageTypes.Update: snapshotStep = 0; break;
-                case MessageTypes.SnapshotRealTime: if (snapshotStep == 1) { snapshotStep++; }; PushMessage(message, servTab); break;
-                case MessageTypes.UpdateRealTime: if (snapshotStep == 0) { PushMessage(message, servTab); }; break;
+                case MessageTypes.SnapshotStart: snapshotStep = 1; break;
+                case MessageTypes.SnapshotEnd: snapshotStep = 0; break;
+                case MessageTypes.SnapshotUpdate: if (snapshotStep == 1) { snapshotStep++; }; PushMessage(message, servTab); break;
+                case MessageTypes.RefreshUpdate: if (snapshotStep == 0) { PushMessage(message, servTab); }; break;
             }
         }
 

@@ -492,16 +492,16 @@ namespace BridaTra
             switch (this.cboFiltraPer.SelectedIndex)
             {
                 case 0:
-                    sType = XRemoting.Data.SearchTypeEnum.ByDescription;
+                    sType = XRemoting.Data.SearchTypeEnum.Description;
                     break;
                 case 1:
-                    sType = XRemoting.Data.SearchTypeEnum.BySymbol;
+                    sType = XRemoting.Data.SearchTypeEnum.Symbol;
                     break;
                 case 2:
-                    sType = XRemoting.Data.SearchTypeEnum.ByISIN;
+                    sType = XRemoting.Data.SearchTypeEnum.ISIN;
                     break;
                 default:
-                    sType = XRemoting.Data.SearchTypeEnum.ByDescription;
+                    sType = XRemoting.Data.SearchTypeEnum.Description;
                     break;
             }
 
@@ -510,16 +510,16 @@ namespace BridaTra
             switch (this.cboCorrispondenza.SelectedIndex)
             {
                 case 0:
-                    sMode = XRemoting.Data.SearchModeEnum.StartsWith;
+                    sMode = XRemoting.Data.SearchModeEnum.StartWith;
                     break;
                 case 1:
-                    sMode = XRemoting.Data.SearchModeEnum.Contains;
+                    sMode = XRemoting.Data.SearchModeEnum.Contain;
                     break;
                 case 2:
-                    sMode = XRemoting.Data.SearchModeEnum.Equals;
+                    sMode = XRemoting.Data.SearchModeEnum.Equal;
                     break;
                 default:
-                    sMode = XRemoting.Data.SearchModeEnum.StartsWith;
+                    sMode = XRemoting.Data.SearchModeEnum.StartWith;
                     break;
             }
 
@@ -528,16 +528,16 @@ namespace BridaTra
             switch (this.cboDiurnoSerale.SelectedIndex)
             {
                 case 0:
-                    afterHour = XRemoting.Data.AfterHourEnum.ALL;
+                    afterHour = XRemoting.Data.AfterHourEnum.AllSession;
                     break;
                 case 1:
-                    afterHour = XRemoting.Data.AfterHourEnum.DAY;
+                    afterHour = XRemoting.Data.AfterHourEnum.DaySession;
                     break;
                 case 2:
-                    afterHour = XRemoting.Data.AfterHourEnum.NIGHT;
+                    afterHour = XRemoting.Data.AfterHourEnum.EveningSession;
                     break;
                 default:
-                    afterHour = XRemoting.Data.AfterHourEnum.ALL;
+                    afterHour = XRemoting.Data.AfterHourEnum.AllSession;
                     break;
             }
 
@@ -549,7 +549,7 @@ namespace BridaTra
             }
             // Description searches need at least 3 characters; symbol and ISIN searches need at
             // least 1, checked next.
-            if (sType == XRemoting.Data.SearchTypeEnum.ByDescription)
+            if (sType == XRemoting.Data.SearchTypeEnum.Description)
             {
                 if (this.txtTestoRicerca.Text.Length < 3)
                 {
@@ -605,24 +605,24 @@ namespace BridaTra
             {
                 switch (message.MessageType)
                 {
-                    // snapshotStep tracks the snapshot: 1 after BeginSnapshot, 2 after the first
-                    // Snapshot row, 0 after EndSnapshot. updatingInstruments stops selection
+                    // snapshotStep tracks the snapshot: 1 after SnapshotStart, 2 after the first
+                    // SnapshotUpdate row, 0 after SnapshotEnd. updatingInstruments stops selection
                     // changes from rebuilding the formula while rows are being loaded.
-                    case XRemoting.Data.MessageTypes.BeginSnapshot:
+                    case XRemoting.Data.MessageTypes.SnapshotStart:
                         updatingInstruments = true;
                         this.dgvStrumenti.Rows.Clear();
                         dgvStrumenti.SuspendLayout();
                         this.snapshotStep = 1;
                         break;
 
-                    case XRemoting.Data.MessageTypes.EndSnapshot:
+                    case XRemoting.Data.MessageTypes.SnapshotEnd:
                         updatingInstruments = false;
                         dgvStrumenti.ResumeLayout();
                         this.snapshotStep = 0;
                         break;
 
-                    case XRemoting.Data.MessageTypes.Snapshot:
-                        // Only the first Snapshot row after BeginSnapshot calls LoadColumn; every
+                    case XRemoting.Data.MessageTypes.SnapshotUpdate:
+                        // Only the first SnapshotUpdate row after SnapshotStart calls LoadColumn; every
                         // row, including that one, is appended.
                         if (this.snapshotStep == 1)
                         {
@@ -632,7 +632,7 @@ namespace BridaTra
                         LoadSnapshot(message);
                         break;
 
-                    case XRemoting.Data.MessageTypes.Push:
+                    case XRemoting.Data.MessageTypes.RefreshUpdate:
                         // Pushes are applied only outside a snapshot, so rows are not updated
                         // while the grid is being rebuilt.
                         if (this.snapshotStep == 0)
@@ -706,7 +706,7 @@ namespace BridaTra
                 string code = this.dgvStrumenti.SelectedRows[0].Cells[0].Value.ToString();
                 string element = this.lstElementi.SelectedItems[0].ToString(); 
 
-                txtFunzione.Text = String.Format("=SELLAXSUBSCRIBE(\"{0}\";\"{1}\";\"{2}\";\"{3}\")", service, market, code, element);
+                txtFunzione.Text = String.Format("=ZENVIRELXSUBSCRIBE(\"{0}\";\"{1}\";\"{2}\";\"{3}\")", service, market, code, element);
             }
             else
                 txtFunzione.Text = String.Empty;
@@ -770,7 +770,7 @@ namespace BridaTra
                         for (int i = 0; i < this.lstElementi.CheckedItems.Count; i++)
                         {
                             string element = this.lstElementi.CheckedItems[i].ToString();
-                            string formula = "=SELLAXSUBSCRIBE(\"" + service + "\",\"" + market + "\",\"" + code + "\",\"" + element + "\")";
+                            string formula = "=ZENVIRELXSUBSCRIBE(\"" + service + "\",\"" + market + "\",\"" + code + "\",\"" + element + "\")";
                             XRemotingPlugIn2007.Connect.xlApp.Cells[xlActiveCellRow + offset, xlActiveCellColumn+i] = formula;
                         }
                         offset++;

@@ -28,7 +28,7 @@ namespace XRemotingPlugIn2007
         /// <summary>
         /// The log file is written to the user's Documents folder.
         /// </summary>
-        public static XTypes.Logger _logger = new XTypes.Logger(System.Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\STBPlugIn2007_Log.txt");
+        public static XRemotingPlugIn2007UDF.XTypes.Logger _logger = new XRemotingPlugIn2007UDF.XTypes.Logger(System.Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\STBPlugIn2007_Log.txt");
         private static System.Threading.Timer timerMonitor = null;
         
         private object applicationObject;
@@ -46,7 +46,7 @@ namespace XRemotingPlugIn2007
 		{
             // The session is prepared in the constructor, before Excel calls OnConnection, so
             // ribbon actions find it ready.
-            XRemoting.OrderExecutionMode mt = XRemoting.OrderExecutionMode.Asinc;
+            XRemoting.OrderExecutionMode mt = XRemoting.OrderExecutionMode.RealMode;
             XRemoting.Session.Init(mt);
             XRemoting.Session.Proxy = System.Net.WebRequest.DefaultWebProxy;
             XRemoting.Session.Proxy.Credentials = CredentialCache.DefaultNetworkCredentials;

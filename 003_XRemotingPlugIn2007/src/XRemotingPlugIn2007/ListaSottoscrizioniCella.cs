@@ -64,13 +64,13 @@ namespace XRemotingPlugIn2007
         {
             switch (subType)
             {
-                case SubscriptionType.PRICE:
+                case SubscriptionType.Price:
                     monData.numTabellePrice = number;
                     break;
-                case SubscriptionType.BOOK:
+                case SubscriptionType.Book:
                     monData.numTabelleBook = number;
                     break;
-                case SubscriptionType.EXTENDEDBOOK:
+                case SubscriptionType.ExtendedBook:
                     monData.numTabelleExtendedBook = number;
                     break;
                 default:

@@ -6,12 +6,7 @@ namespace XRemotingPlugIn2007 {
     using BridaTra;
     
     using XRemoting.Data;
-    using XRemoting.Services;
-    using XRemoting.Client;
     using XRemoting.Flow;
-	using XRemoting.PriceFlow;
-    using XRemoting.BookFlow;
-    using XRemoting.ExtendedBookFlow;
     using XRemotingPlugIn2007.XTypes;
 
     public class localStockTables
@@ -65,7 +60,7 @@ namespace XRemotingPlugIn2007 {
 					case ZenvirelServices.BOOK:
 						list = this.tableStocksBook;
 						break;
-					case ZenvirelServices.EXTENDED_BOOK:
+					case ZenvirelServices.EXTENDEDBOOK:
 						list = this.tableStocksExtendedBook;
 						break;
 					default:
@@ -114,7 +109,7 @@ namespace XRemotingPlugIn2007 {
                 {
                     case ZenvirelServices.PRICE: sub = this.subscribedPrice; break;
                     case ZenvirelServices.BOOK: sub = this.subscribedBook; break;
-                    case ZenvirelServices.EXTENDED_BOOK: sub = this.subscribedExtendedBook; break;
+                    case ZenvirelServices.EXTENDEDBOOK: sub = this.subscribedExtendedBook; break;
                     default: sub = null; break;
                 }
                 return sub;

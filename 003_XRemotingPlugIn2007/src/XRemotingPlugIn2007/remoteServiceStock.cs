@@ -195,7 +195,7 @@ namespace XRemotingPlugIn2007
                     
                     if (subscriptionList[i].Count != 0)
                     {
-                        subscriptionTable[i] = XRemoting.Session.SubscribeInfo(subType, SubscribeUpdateModes.Normal, XRemoting.Session.CreateAutoDispatchQueue(del), subscriptionList[i]);
+                        subscriptionTable[i] = XRemoting.Session.SubscribeInfo(subType, SubscribeUpdateModes.Refresh, XRemoting.Session.CreateAutoDispatchQueue(del), subscriptionList[i]);
                     }
                     
                     if (subscriptionTable[i] != null)

@@ -7,7 +7,7 @@ namespace Extensibility
    /// Local COM interop declaration of the add-in connection interface. The GUID and DispIds must
    /// match the registered type library for calls to bind.
    /// </summary>
-   [ComImport, Guid("B65AD801-ABAF-11D0-BB8B-00A0C90F2744"), InterfaceType(ComInterfaceType.InterfaceIsDual), System.Runtime.InteropServices.TypeIdentifier]
+   [ComImport, Guid("B65AD801-ABAF-11D0-BB8B-00A0C90F2744"), InterfaceType(ComInterfaceType.InterfaceIsDual)]
 	public interface IDTExtensibility2
 	{
 		[DispId(1)]
@@ -25,7 +25,7 @@ namespace Extensibility
    /// <summary>
    /// Values map to COM integers by position starting at 0, so the order must not change.
    /// </summary>
-   [Guid("289E9AF1-4973-11D1-AE81-00A0C90F26F4"), System.Runtime.InteropServices.TypeIdentifier("ac0714f2-3d04-11d1-ae7d-00a0c90f26f4", "Extensibility.ext_ConnectMode")]
+   [Guid("289E9AF1-4973-11D1-AE81-00A0C90F26F4")]
    public enum ext_ConnectMode
 	{
 		ext_cm_AfterStartup,
@@ -39,7 +39,7 @@ namespace Extensibility
    /// <summary>
    /// Values map to COM integers by position starting at 0, so the order must not change.
    /// </summary>
-   [Guid("289E9AF2-4973-11D1-AE81-00A0C90F26F4"), System.Runtime.InteropServices.TypeIdentifier("ac0714f2-3d04-11d1-ae7d-00a0c90f26f4", "Extensibility.ext_DisconnectMode")]
+   [Guid("289E9AF2-4973-11D1-AE81-00A0C90F26F4")]
    public enum ext_DisconnectMode
 	{
 		ext_dm_HostShutdown,

@@ -69,7 +69,7 @@ namespace XRemotingPlugIn2007.XTypes
         {
             try
             {                
-                XRemoting.Session.Init(XRemoting.OrderExecutionMode.Asinc);
+                XRemoting.Session.Init(XRemoting.OrderExecutionMode.RealMode);
                 XRemoting.Session.Proxy = System.Net.WebRequest.DefaultWebProxy;
                 XRemoting.Session.Proxy.Credentials = CredentialCache.DefaultNetworkCredentials;
                 
@@ -80,7 +80,7 @@ namespace XRemotingPlugIn2007.XTypes
                 
                 // In any mode other than Advanced, nothing further happens and no message is
                 // shown.
-                if (loginParameter.LoginMode == XRemoting.LoginMode.Advanced)
+                if (loginParameter.LoginMode == XRemoting.LoginMode.LoginWithPassword)
                 {
                     // Positions are 1-based, hence the -1: position 1 selects index 0. A position
                     // past the end throws IndexOutOfRangeException, which the catch below reports.
@@ -140,7 +140,7 @@ namespace XRemotingPlugIn2007.XTypes
         {
             this.logData = ld;
             
-            if (this.logData.mode == LoginMode.Advanced)
+            if (this.logData.mode == LoginMode.LoginWithPassword)
             {
                 BridaTra.Login2 frmLogin2 = new Login2(logData.p1, this.logData.p2, this.logData.logbag);
                 frmLogin2.Login2Complete += new Login2.Login2CompleteHandler(Login2OK);

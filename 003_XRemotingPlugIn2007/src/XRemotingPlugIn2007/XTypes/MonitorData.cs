@@ -104,13 +104,13 @@ namespace XRemotingPlugIn2007.XTypes
         {
             switch (serv)
             {
-                case ZenvirelServices.Price:
+                case ZenvirelServices.PRICE:
                     this.numPriceSottoscritti += value;
                     break;
-                case ZenvirelServices.Book:
+                case ZenvirelServices.BOOK:
                     this.numBookSottoscritti += value;
                     break;
-                case ZenvirelServices.ExtendedBook:
+                case ZenvirelServices.EXTENDEDBOOK:
                     this.numExtendedBookSottoscritti += value;
                     break;
             }

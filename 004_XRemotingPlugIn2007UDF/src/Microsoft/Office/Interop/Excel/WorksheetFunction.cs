@@ -5,10 +5,10 @@ namespace Microsoft.Office.Interop.Excel
     using System;
 
     /// <summary>
-    /// Embedded interop declaration of the worksheet-function interface. The GUID must match the
+    /// Interop declaration of the worksheet-function interface. The GUID must match the
     /// host's interface, and only the members declared here can be called.
     /// </summary>
-    [Guid("00020845-0000-0000-C000-000000000046"), System.Runtime.InteropServices.TypeIdentifier]
+    [Guid("00020845-0000-0000-C000-000000000046")]
     [ComImport, InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
 	public interface WorksheetFunction
 	{
