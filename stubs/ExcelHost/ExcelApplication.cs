@@ -91,7 +91,7 @@ namespace ExcelHost
         private Cell evaluating;
         private int nextTopic;
         private int activeRow = 1, activeColumn = 1;
-        private CommandBars commandBars;
+        public readonly HostCommandBars HostCommandBars = new HostCommandBars();
 
         public ExcelApplication(Control ui)
         {
@@ -100,7 +100,7 @@ namespace ExcelHost
 
         public WorksheetFunction WorksheetFunction { get { return this; } }
         public LanguageSettings LanguageSettings { get { return this; } }
-        public CommandBars CommandBars { get { return commandBars; } set { commandBars = value; } }
+        public CommandBars CommandBars { get { return HostCommandBars; } }
         public Range ActiveCell { get { return new CellRange(this, activeRow, activeColumn); } }
         Range _Application.Cells { get { return new CellRange(this, 1, 1); } }
 
@@ -208,13 +208,13 @@ namespace ExcelHost
         }
 
         /// <summary>
-        /// The RTD server of the ProgId: the class of a loaded assembly whose ProgId or full name matches.
+        /// The RTD server of the ProgId: the class whose ProgId or full name matches, in the add-ins' assemblies first.
         /// </summary>
         private IRtdServer Server(string progId)
         {
             IRtdServer server;
             if (servers.TryGetValue(progId, out server)) return server;
-            foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+            foreach (Assembly assembly in AddIns.Select(a => a.GetType().Assembly).Concat(AppDomain.CurrentDomain.GetAssemblies()))
             {
                 Type[] types;
                 try { types = assembly.GetTypes(); }

@@ -119,11 +119,15 @@ namespace ExcelHost
             {
                 case "buttons":
                     foreach (HostButton button in Buttons) Console.WriteLine("{0}\t{1}", button.Id, button.Label);
+                    foreach (KeyValuePair<string, HostMenuButton> entry in Excel.HostCommandBars.Buttons())
+                        if (entry.Value.Visible) Console.WriteLine("menu\t{0}", entry.Key);
                     break;
                 case "click":
                     HostButton clicked = Buttons.Find(b => b.Id == rest || b.Label == rest);
-                    if (clicked == null) Console.WriteLine("no button " + rest);
-                    else clicked.Click();
+                    HostMenuButton menu = Excel.HostCommandBars.Buttons().Where(b => b.Value.Visible && (b.Key == rest || b.Value.Caption == rest)).Select(b => b.Value).FirstOrDefault();
+                    if (clicked != null) clicked.Click();
+                    else if (menu != null) menu.PerformClick();
+                    else Console.WriteLine("no button " + rest);
                     break;
                 case "select":
                     Excel.Select(rest);

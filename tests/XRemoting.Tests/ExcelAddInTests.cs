@@ -60,7 +60,9 @@ namespace XRemoting.Tests
             UiThread.Host("fill Login3 txtToken 987654");
             UiThread.Host("press Login3 btnOK");
             Assert.True(UiThread.WaitFor(() => completed && Session.LoggedIn));
-            Assert.True(UiThread.WaitFor(() => UiThread.CloseMessageBoxes().Length > 0));
+            int closed = 0;
+            Assert.True(UiThread.WaitFor(() => (closed += UiThread.CloseMessageBoxes().Length) == 2));
+            Assert.True(UiThread.WaitFor(UiThread.NoMessageBox));
 
             XRemotingServer.Instrument eni = fixture.Server.Instruments.Find(i => i.StockCode == "ENI");
             Assert.True(UiThread.WaitFor(() => Equals(Value("A1"), eni.Last) && Equals(Value("B1"), eni.Contracts)));
@@ -69,7 +71,6 @@ namespace XRemoting.Tests
 
             UiThread.Host("clear B1");
             Assert.True(UiThread.WaitFor(() => !BridaTra.Server.Sottoscrizioni.TopicIDList.ContainsValue("PRICE:MTA_ENI.CONTRACTS")));
-            UiThread.CloseMessageBoxes();
         }
 
         [Fact]

@@ -18,6 +18,8 @@ namespace XRemoting.Tests
 
         public ServerFixture()
         {
+            // The stand-in server shares the thread pool with the add-ins' threads in this process.
+            ThreadPool.SetMinThreads(32, 32);
             Server = new XRemotingServer.Server(18180, AppDomain.CurrentDomain.BaseDirectory);
             Server.Start();
         }

@@ -68,6 +68,11 @@ namespace XRemoting.Tests
             return false;
         }
 
+        public static bool NoMessageBox()
+        {
+            return Get(() => !Application.OpenForms.Cast<Form>().Any(f => f.GetType().Name == "MessageBoxForm"));
+        }
+
         /// <summary>
         /// The texts of the open message boxes, which it closes.
         /// </summary>
@@ -77,7 +82,7 @@ namespace XRemoting.Tests
             {
                 string text = string.Join(" ", f.GetType().GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
                     .Where(x => x.FieldType == typeof(string)).Select(x => (string)x.GetValue(f)));
-                f.BeginInvoke(new MethodInvoker(f.Close));
+                f.Controls.OfType<Button>().First().PerformClick();
                 return text;
             }).ToArray());
         }

@@ -11,7 +11,7 @@ namespace BridaTra
 	public class Login1 : System.Windows.Forms.Form
 	{
 		#region Delegate
-		public delegate void Login1CompleteHandler(XTypes.LoginData logdata);
+		public delegate void Login1CompleteHandler(XRemotingPlugIn2007.XTypes.LoginData logdata);
 		public event Login1CompleteHandler Login1Complete; 
 		#endregion
 
@@ -74,7 +74,7 @@ namespace BridaTra
 				loginParameter.BirthDay = new DateTime(int.Parse(txtBirthYear.Text),int.Parse(txtBirthMonth.Text),int.Parse(txtBirthDay.Text));
 				loginParameter.Pin = txtPIN.Text;
 				XRemoting.Session.Login(loginParameter);
-				if (loginParameter.LoginMode == XRemoting.LoginMode.PinSaved)
+				if (loginParameter.LoginMode == XRemoting.LoginMode.LoginWithPassword)
 				{
 					// In PinSaved mode the two character positions returned by the server are
 					// passed on as strings. In TotalPin mode they are passed as empty strings.
@@ -82,11 +82,11 @@ namespace BridaTra
 					pass2 = loginParameter.SecondCharacterPosition.ToString();
 					// Login1Complete is raised without a null check, so a caller must subscribe
 					// before the user presses OK.
-					Login1Complete(new XTypes.LoginData(pass1, pass2, XRemoting.LoginMode.PinSaved, loginParameter));
+					Login1Complete(new XRemotingPlugIn2007.XTypes.LoginData(pass1, pass2, XRemoting.LoginMode.LoginWithPassword, loginParameter));
 				}
-				else if (loginParameter.LoginMode == XRemoting.LoginMode.TotalPin)
+				else if (loginParameter.LoginMode == XRemoting.LoginMode.LoginWithToken)
 				{
-					Login1Complete(new XTypes.LoginData("", "", XRemoting.LoginMode.TotalPin, loginParameter));
+					Login1Complete(new XRemotingPlugIn2007.XTypes.LoginData("", "", XRemoting.LoginMode.LoginWithToken, loginParameter));
 				}
 				else
 				{

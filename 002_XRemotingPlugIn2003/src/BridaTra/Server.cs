@@ -5,13 +5,14 @@ using System;
 using System.Runtime.InteropServices;
 using BridaTra;
 using XTypes;
+using XRemotingPlugIn2007.XTypes;
+using MonitorData = XRemotingPlugIn2007.XTypes.MonitorData;
 using System.Collections;
 using XRemotingPlugIn2003;
 using System.Windows.Forms;
 using System.Threading;
 using XRemoting.Flow;
 using XRemoting.Data;
-using BridaTra.Communications;
 
 namespace BridaTra
 {
@@ -40,7 +41,7 @@ namespace BridaTra
 
 
         /// <summary>
-        /// 0 means outside a snapshot, 1 means StartSnapshot has been seen, and 2 means an Update
+        /// 0 means outside a snapshot, 1 means SnapshotStart has been seen, and 2 means a SnapshotUpdate
         /// arrived during the snapshot.
         /// </summary>
         private static int snapshotStep = 0;
@@ -102,7 +103,7 @@ namespace BridaTra
                 GetNewValues = true;
                 string symb = Strings.GetValue(0) + ":" + Strings.GetValue(1) + "_" + Strings.GetValue(2) + "." + Strings.GetValue(3);
                 ZenvirelServices tipoServizio = StringUtils.GetService(symb);
-                if (tipoServizio != XTypes.ZenvirelServices.NO_SERVICE)
+                if (tipoServizio != XRemotingPlugIn2007.XTypes.ZenvirelServices.NO_SERVICE)
                 {
                     object retVal = Sottoscrizioni.GetValue(TopicID + 1, symb, tipoServizio);
                     Strings = null;
@@ -275,31 +276,31 @@ namespace BridaTra
         }
 
         /// <summary>
-        /// Inside a snapshot, Snapshot messages are dropped and only Updates are applied. Outside
-        /// one (step 0), Snapshot messages are applied too.
+        /// Inside a snapshot, RefreshUpdate messages are dropped and only SnapshotUpdates are applied.
+        /// Outside one (step 0), RefreshUpdate messages are applied too.
         /// </summary>
         public static void ManageMessage(XRemoting.Data.Message message, ServiceTable servTab)
         {
             switch (message.MessageType)
             {
                 // START SNAPSHOT
-                case MessageTypes.StartSnapshot:
+                case MessageTypes.SnapshotStart:
                     snapshotStep = 1;
                     break;
                 // END SNAPSHOT
-                case MessageTypes.EndSnapshot:
+                case MessageTypes.SnapshotEnd:
                     snapshotStep = 0;
                     break;
-                // UPDATE
-                case MessageTypes.Update:
+                // SNAPSHOT UPDATE
+                case MessageTypes.SnapshotUpdate:
                     if (snapshotStep == 1)
                     {
                         snapshotStep++;
                     }
                     PushMessage(message, servTab);
                     break;
-                // SNAPSHOT
-                case MessageTypes.Snapshot:
+                // REFRESH UPDATE
+                case MessageTypes.RefreshUpdate:
                     if (snapshotStep == 0)
                     {
                         PushMessage(message, servTab);

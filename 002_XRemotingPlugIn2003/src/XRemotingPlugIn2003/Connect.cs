@@ -6,6 +6,8 @@ using System.Threading;
 using XRemotingPlugIn2003.Properties;
 using BridaTra;
 using XTypes;
+using XRemotingPlugIn2007.XTypes;
+using MonitorData = XRemotingPlugIn2007.XTypes.MonitorData;
 using Microsoft.Office.Interop.Excel;
 using XRemoting;
 using System.Net;
@@ -54,7 +56,7 @@ namespace XRemotingPlugIn2003
         {
             // The session is set up in the constructor, so it exists before any menu item can be
             // used.
-            OrderExecutionMode ex = OrderExecutionMode.Synchronous;
+            OrderExecutionMode ex = OrderExecutionMode.RealMode;
             Session.Init(ex);
             Session.Proxy = WebRequest.DefaultWebProxy;
             Session.Proxy.Credentials = CredentialCache.DefaultNetworkCredentials;
@@ -97,6 +99,7 @@ namespace XRemotingPlugIn2003
             AddMenuBar();
 
             MenuManagement = new MenuFunctions();
+            MenuManagement.xlApp = xlApp;
             // These events are static. Subscribing here ensures they have handlers before they are
             // raised without a null check.
             MenuFunctions.LoginCompleted += new MenuFunctions.LoginCompletedHandler(this.InitAfterLogin);

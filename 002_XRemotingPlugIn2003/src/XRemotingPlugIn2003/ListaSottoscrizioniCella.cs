@@ -8,6 +8,8 @@ using XRemoting.Data;
 using XRemoting.Flow;
 
 using XTypes;
+using XRemotingPlugIn2007.XTypes;
+using MonitorData = XRemotingPlugIn2007.XTypes.MonitorData;
 
 namespace XRemotingPlugIn2003
 {
@@ -38,9 +40,9 @@ namespace XRemotingPlugIn2003
 
 		public ListaSottoscrizioniCella()
 		{
-			tabPrice = new ServiceTable(XTypes.ZenvirelServices.PRICE, ref monData);
-			tabBook = new ServiceTable(XTypes.ZenvirelServices.BOOK, ref monData);
-			tabExtendedBook = new ServiceTable(XTypes.ZenvirelServices.EXTENDEDBOOK, ref monData);
+			tabPrice = new ServiceTable(XRemotingPlugIn2007.XTypes.ZenvirelServices.PRICE, ref monData);
+			tabBook = new ServiceTable(XRemotingPlugIn2007.XTypes.ZenvirelServices.BOOK, ref monData);
+			tabExtendedBook = new ServiceTable(XRemotingPlugIn2007.XTypes.ZenvirelServices.EXTENDEDBOOK, ref monData);
 			remoteTables.TablesNumberChanged += new remoteStock.TablesNumberChangedHandler(ModifyTablesNumber);
 			updatedValues = new UpdatesPool();
 			monData.Init();
@@ -50,7 +52,7 @@ namespace XRemotingPlugIn2003
 		{
 			switch(subType)
 			{
-				case SubscriptionType.Info:
+				case SubscriptionType.Price:
 					monData.numTabellePrice = number;
 					break;
 
@@ -58,7 +60,7 @@ namespace XRemotingPlugIn2003
 					monData.numTabelleBook = number;
 					break;
 
-				case SubscriptionType.ExtInfo:
+				case SubscriptionType.ExtendedBook:
 					monData.numTabelleExtendedBook = number;
 					break;
 
@@ -68,7 +70,7 @@ namespace XRemotingPlugIn2003
 		}
 
 		#region Modify the topic ID list
-		public object GetValue(int index, string fullCode, XTypes.ZenvirelServices serv)
+		public object GetValue(int index, string fullCode, XRemotingPlugIn2007.XTypes.ZenvirelServices serv)
 		{
 			try
 			{
@@ -143,7 +145,7 @@ namespace XRemotingPlugIn2003
 		#region Stock operations
 		public void Insert(InstrumentKey strum, ZenvirelServices serv)
 		{
-			XTypes.Instrument instrument = new XTypes.Instrument(strum.MarketCode, strum.StockCode);
+			XRemotingPlugIn2007.XTypes.Instrument instrument = new XRemotingPlugIn2007.XTypes.Instrument(strum.MarketCode, strum.StockCode);
 			try
 			{
 				// The remote table and the subscription count change only when the instrument is
@@ -181,7 +183,7 @@ namespace XRemotingPlugIn2003
 		{
 			try
 			{
-			XTypes.Instrument instrument = new XTypes.Instrument(strum.MarketCode, strum.StockCode);
+			XRemotingPlugIn2007.XTypes.Instrument instrument = new XRemotingPlugIn2007.XTypes.Instrument(strum.MarketCode, strum.StockCode);
 
 				if(localTables.Remove(serv, instrument))
 				{

@@ -13,17 +13,17 @@ namespace XRemotingPlugIn2003
 	/// </summary>
 	public class localStockTables
 	{
-		private List<XTypes.Instrument> tableStocksPrice = new List<XTypes.Instrument>();
-		private List<XTypes.Instrument> tableStocksBook = new List<XTypes.Instrument>();
-		private List<XTypes.Instrument> tableStocksExtendedBook = new List<XTypes.Instrument>();
+		private List<XRemotingPlugIn2007.XTypes.Instrument> tableStocksPrice = new List<XRemotingPlugIn2007.XTypes.Instrument>();
+		private List<XRemotingPlugIn2007.XTypes.Instrument> tableStocksBook = new List<XRemotingPlugIn2007.XTypes.Instrument>();
+		private List<XRemotingPlugIn2007.XTypes.Instrument> tableStocksExtendedBook = new List<XRemotingPlugIn2007.XTypes.Instrument>();
 
 		/// <summary>
 		/// Returns true only on the first subscription of an instrument for the service; a
 		/// duplicate returns false, so callers change the remote tables only once.
 		/// </summary>
-		public bool Add(XTypes.ZenvirelServices serv, XTypes.Instrument instr)
+		public bool Add(XRemotingPlugIn2007.XTypes.ZenvirelServices serv, XRemotingPlugIn2007.XTypes.Instrument instr)
 		{
-			List<XTypes.Instrument> serviceList = GetSubscriptionStockList(serv);
+			List<XRemotingPlugIn2007.XTypes.Instrument> serviceList = GetSubscriptionStockList(serv);
 			if(serviceList.Contains(instr))
 			{
 				return false;
@@ -33,9 +33,9 @@ namespace XRemotingPlugIn2003
 			return true;
 		}
 
-		public bool Remove (XTypes.ZenvirelServices serv, XTypes.Instrument instr)
+		public bool Remove (XRemotingPlugIn2007.XTypes.ZenvirelServices serv, XRemotingPlugIn2007.XTypes.Instrument instr)
 		{
-			List<XTypes.Instrument> serviceList = GetSubscriptionStockList(serv);
+			List<XRemotingPlugIn2007.XTypes.Instrument> serviceList = GetSubscriptionStockList(serv);
 			if(serviceList.Contains(instr))
 			{
 				serviceList.Remove(instr);
@@ -49,19 +49,19 @@ namespace XRemotingPlugIn2003
 		/// </summary>
 		/// <param name="serv">Specifica il servizio</param>
 		/// <returns></returns>
-		private List<XTypes.Instrument> GetSubscriptionStockList(XTypes.ZenvirelServices serv)
+		private List<XRemotingPlugIn2007.XTypes.Instrument> GetSubscriptionStockList(XRemotingPlugIn2007.XTypes.ZenvirelServices serv)
 		{
 			try
 			{
 				switch(serv)
 				{
-					case XTypes.ZenvirelServices.PRICE:
+					case XRemotingPlugIn2007.XTypes.ZenvirelServices.PRICE:
 						return tableStocksPrice;
 
-					case XTypes.ZenvirelServices.BOOK:
+					case XRemotingPlugIn2007.XTypes.ZenvirelServices.BOOK:
 						return tableStocksBook;
 
-					case XTypes.ZenvirelServices.EXTENDEDBOOK:
+					case XRemotingPlugIn2007.XTypes.ZenvirelServices.EXTENDEDBOOK:
 						return tableStocksExtendedBook;
 
 					// Services other than PRICE, BOOK and EXTENDEDBOOK get null; callers must pass

@@ -18,9 +18,9 @@ namespace XRemotingPlugIn2003
 		/// PRICE pairs with Info, BOOK with Book, EXTENDEDBOOK with ExtInfo; ModifyTablesNumber
 		/// relies on this pairing.
 		/// </summary>
-		public remoteServiceStock subscribedPrice = new remoteServiceStock(SubscriptionType.Info);		//prezzi
+		public remoteServiceStock subscribedPrice = new remoteServiceStock(SubscriptionType.Price);		//prezzi
 		public remoteServiceStock subscribedBook = new remoteServiceStock(SubscriptionType.Book);		//profondità
-		public remoteServiceStock subscribedExtendedBook = new remoteServiceStock(SubscriptionType.ExtInfo);		//profondità estesa
+		public remoteServiceStock subscribedExtendedBook = new remoteServiceStock(SubscriptionType.ExtendedBook);		//profondità estesa
 
 		public remoteStock()
 		{
@@ -37,19 +37,19 @@ namespace XRemotingPlugIn2003
 			this.TablesNumberChanged(num, subType);
 		}
 
-		public remoteServiceStock GetSubscriptionList(XTypes.ZenvirelServices serv)
+		public remoteServiceStock GetSubscriptionList(XRemotingPlugIn2007.XTypes.ZenvirelServices serv)
 		{
 			try
 			{
 				switch(serv)
 				{
-					case XTypes.ZenvirelServices.PRICE:
+					case XRemotingPlugIn2007.XTypes.ZenvirelServices.PRICE:
 						return subscribedPrice;
 
-					case XTypes.ZenvirelServices.BOOK:
+					case XRemotingPlugIn2007.XTypes.ZenvirelServices.BOOK:
 						return subscribedBook;
 
-					case XTypes.ZenvirelServices.EXTENDEDBOOK:
+					case XRemotingPlugIn2007.XTypes.ZenvirelServices.EXTENDEDBOOK:
 						return subscribedExtendedBook;
 
 					default:
@@ -75,7 +75,7 @@ namespace XRemotingPlugIn2003
 		public event TableNumberChangedHandler TableNumberChanged;
 		
 		public List<List<InstrumentKey>> subscriptionList = new List<List<InstrumentKey>>();
-		public List<List<XTypes.Instrument>> subscriptionShadow = new List<List<XTypes.Instrument>>();
+		public List<List<XRemotingPlugIn2007.XTypes.Instrument>> subscriptionShadow = new List<List<XRemotingPlugIn2007.XTypes.Instrument>>();
 		public List<Subscription> subscriptionTable = new List<Subscription>();
 		public Queue<InstrumentKey> pendingSubscriptions = new Queue<InstrumentKey>();
 		
@@ -94,7 +94,7 @@ namespace XRemotingPlugIn2003
 			freeIndex = 0;
 			subType = st;
 			subscriptionList.Add(new List<InstrumentKey>());
-			subscriptionShadow.Add(new List<XTypes.Instrument>());
+			subscriptionShadow.Add(new List<XRemotingPlugIn2007.XTypes.Instrument>());
 			subscriptionTable.Add(null);
 			tableCount.Add(0);
 		}
@@ -121,7 +121,7 @@ namespace XRemotingPlugIn2003
 		#region Modify the local tables
 		public bool Add(InstrumentKey instr)
 		{
-			XTypes.Instrument strum = new XTypes.Instrument(instr.MarketCode, instr.StockCode);
+			XRemotingPlugIn2007.XTypes.Instrument strum = new XRemotingPlugIn2007.XTypes.Instrument(instr.MarketCode, instr.StockCode);
 			if(!instrInTable.Contains(strum))
 			{
 				subscriptionList[freeIndex].Add(instr);
@@ -140,7 +140,7 @@ namespace XRemotingPlugIn2003
 					if(index == -1)
 					{
 						subscriptionList.Add(new List<InstrumentKey>());
-						subscriptionShadow.Add(new List<XTypes.Instrument>());
+						subscriptionShadow.Add(new List<XRemotingPlugIn2007.XTypes.Instrument>());
 						subscriptionTable.Add(null);
 						tableCount.Add(0);
 						TableNumberChanged(tableCount, subType);
@@ -162,7 +162,7 @@ namespace XRemotingPlugIn2003
 
 		public bool Remove(InstrumentKey instr)
 		{
-			XTypes.Instrument strum = new XTypes.Instrument(instr.MarketCode, instr.StockCode);
+			XRemotingPlugIn2007.XTypes.Instrument strum = new XRemotingPlugIn2007.XTypes.Instrument(instr.MarketCode, instr.StockCode);
 
 			if(instrInTable.Contains(strum))
 			{
@@ -238,7 +238,7 @@ namespace XRemotingPlugIn2003
 
 					if(subscriptionList[i].Count != 0)
 					{
-						subscriptionTable[i] = Session.SubscribeInfo(subType, SubscribeUpdateModes.Default, Session.CreateAutoDispatchQueue(del), subscriptionList[i]);
+						subscriptionTable[i] = Session.SubscribeInfo(subType, SubscribeUpdateModes.Refresh, Session.CreateAutoDispatchQueue(del), subscriptionList[i]);
 					}
 
 					if(subscriptionTable[i] != null)

@@ -7,6 +7,8 @@ using System.Threading;
 using System.Net;
 using System.Windows.Forms;
 
+using XRemotingPlugIn2007.XTypes;
+
 namespace XTypes
 {
     /// <summary>
@@ -39,7 +41,7 @@ namespace XTypes
         {
             try
             {
-                Session.Init(OrderExecutionMode.Synchronous);
+                Session.Init(OrderExecutionMode.RealMode);
                 XRemoting.Session.Proxy = System.Net.WebRequest.DefaultWebProxy;
                 XRemoting.Session.Proxy.Credentials = System.Net.CredentialCache.DefaultNetworkCredentials;
 
@@ -51,7 +53,7 @@ namespace XTypes
                 // Only Secure mode makes a second Login call. It sends the two password characters
                 // at the positions the first call returned. The positions are 1-based, so position
                 // 3 reads array index 2.
-                if (loginParameter.LoginMode == LoginMode.Secure)
+                if (loginParameter.LoginMode == LoginMode.LoginWithPassword)
                 {
                     loginParameter.FirstCharacterOfPassword = "<PASSWORD>".ToCharArray()[loginParameter.FirstCharacterPosition - 1];
                     loginParameter.SecondCharacterOfPassword = "<PASSWORD>".ToCharArray()[loginParameter.SecondCharacterPosition - 1];
@@ -107,7 +109,7 @@ namespace XTypes
         public void Login1OK(LoginData ld)
         {
             logData = ld;
-            if (logData.mode == LoginMode.Secure)
+            if (logData.mode == LoginMode.LoginWithPassword)
             {
                 Login2 l = new Login2(logData.p1, logData.p2, logData.logbag);
                 l.Login2Complete += new Login2.Login2CompleteHandler(Login2OK);
@@ -160,7 +162,7 @@ namespace XTypes
                 // disposed, which keeps a single instance open.
                 if (frmWizard == null || frmWizard.IsDisposed)
                 {
-                    frmWizard = new Wizard();
+                    frmWizard = new Wizard(xlApp);
                 }
                 frmWizard.Show();
                 frmWizard.Focus();

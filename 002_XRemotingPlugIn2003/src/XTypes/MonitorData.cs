@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using XRemoting;
 using XRemoting.Data;
 
+using XRemotingPlugIn2007.XTypes;
+
 namespace XTypes
 {
     /// <summary>
@@ -128,13 +130,13 @@ namespace XTypes
         {
             switch (serv)
             {
-                case ZenvirelServices.STBPrice:
+                case ZenvirelServices.PRICE:
                     this.numPriceSottoscritti += value;
                     break;
-                case ZenvirelServices.STBBook:
+                case ZenvirelServices.BOOK:
                     this.numBookSottoscritti += value;
                     break;
-                case ZenvirelServices.STBExtendedBook:
+                case ZenvirelServices.EXTENDEDBOOK:
                     this.numExtendedBookSottoscritti += value;
                     break;
             }

@@ -1,5 +1,7 @@
 using System;
 
+using XRemotingPlugIn2007.XTypes;
+
 namespace XTypes
 {
     public class StringUtils

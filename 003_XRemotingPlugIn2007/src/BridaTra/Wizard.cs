@@ -399,8 +399,12 @@ namespace BridaTra
         // Lista con tutti i mercati interessanti
         private ArrayList supportedMarkets = new ArrayList();
 
-        public Wizard()
+        // Excel dell'add-in che apre il wizard, dove vengono inserite le formule
+        private Microsoft.Office.Interop.Excel.Application xlApp;
+
+        public Wizard(Microsoft.Office.Interop.Excel.Application xlAppParam)
         {
+            xlApp = xlAppParam;
             InitializeComponent();
             // Background search results arrive off the UI thread; ManageMessage re-invokes itself
             // through this delegate, so it must be created before any search can start.
@@ -741,8 +745,8 @@ namespace BridaTra
                 // ones. If any condition fails, nothing is written and no message is shown.
                 if (this.cboServizio.SelectedItem.ToString() != "" && this.dgvStrumenti.SelectedRows.Count > 0 && this.cboMercato.SelectedItem.ToString() != "" && this.lstElementi.CheckedItems.Count > 0)
                 {
-                    int xlActiveCellRow = XRemotingPlugIn2007.Connect.xlApp.ActiveCell.Row;
-                    int xlActiveCellColumn = XRemotingPlugIn2007.Connect.xlApp.ActiveCell.Column;
+                    int xlActiveCellRow = this.xlApp.ActiveCell.Row;
+                    int xlActiveCellColumn = this.xlApp.ActiveCell.Column;
 
                     string service;
                     switch (this.cboServizio.SelectedIndex)
@@ -771,7 +775,7 @@ namespace BridaTra
                         {
                             string element = this.lstElementi.CheckedItems[i].ToString();
                             string formula = "=ZENVIRELXSUBSCRIBE(\"" + service + "\",\"" + market + "\",\"" + code + "\",\"" + element + "\")";
-                            XRemotingPlugIn2007.Connect.xlApp.Cells[xlActiveCellRow + offset, xlActiveCellColumn+i] = formula;
+                            this.xlApp.Cells[xlActiveCellRow + offset, xlActiveCellColumn+i] = formula;
                         }
                         offset++;
                     }

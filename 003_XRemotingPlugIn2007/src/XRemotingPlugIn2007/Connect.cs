@@ -89,6 +89,7 @@ namespace XRemotingPlugIn2007
                 xlApp.Evaluate("=test()");
 
                 MenuManagement = new XTypes.MenuFunctions();
+                MenuManagement.xlApp = xlApp;
                 XTypes.MenuFunctions.LoginCompleted += new XTypes.MenuFunctions.LoginCompletedHandler(InitAfterLogin);
                 XTypes.MenuFunctions.MonitorStart += new XTypes.MenuFunctions.MonitorStartHandler(this.InitMonitor);
                 this.MonitorUpdateNeeded += new Connect.MonitorUpdateNeededHandler(this.AggiornaMonitor);

@@ -198,7 +198,7 @@ namespace XRemotingPlugIn2007.XTypes
                 // created.
                 if (frmWizard == null || frmWizard.IsDisposed)
                 {
-                    frmWizard = new BridaTra.Wizard();
+                    frmWizard = new BridaTra.Wizard(xlApp);
                 }
                 frmWizard.Show();
                 frmWizard.Focus();    
