@@ -158,7 +158,7 @@ namespace ExcelHost
                     else field.Text = parts.Length > 2 ? parts[2] : "";
                     break;
                 case "press":
-                    ((ButtonBase)FindControl(parts[0], parts[1]) as Button).PerformClick();
+                    ((Button)FindControl(parts[0], parts[1])).PerformClick();
                     break;
                 case "check":
                     CheckedListBox list = (CheckedListBox)FindControl(parts[0], parts[1]);

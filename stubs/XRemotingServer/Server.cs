@@ -22,7 +22,7 @@ namespace XRemotingServer
     {
         public string StockCode, MarketCode, PushCode, Description, Isin, Symbol;
         public double Reference, Tick, Last, Open, Max, Min, Countervalue;
-        public int Volume, Contracts, Trend, QuantityLast;
+        public int Volume, Contracts, Trend, QuantityLast, OpenQuantity;
         public DateTime TimeLast;
 
         public int Decimals
@@ -126,6 +126,11 @@ namespace XRemotingServer
                     int ticks = random.Next(-2, 3);
                     int qty = 100 * random.Next(1, 10);
                     i.Last = Math.Max(i.Tick, Math.Round(i.Last + ticks * i.Tick, i.Decimals));
+                    if (i.Contracts == 0)
+                    {
+                        i.Open = i.Last;
+                        i.OpenQuantity = qty;
+                    }
                     i.Trend = Math.Sign(ticks);
                     i.Max = Math.Max(i.Max, i.Last);
                     i.Min = Math.Min(i.Min, i.Last);
@@ -149,9 +154,9 @@ namespace XRemotingServer
             if (underscore > 0) int.TryParse(field.Substring(underscore + 1), out level);
             switch (level > 0 ? field.Substring(0, underscore) : field)
             {
-                case "PHASE": return "30";
+                case "PHASE": return Phase(DateTime.Now.TimeOfDay);
                 case "STATUS": return "A";
-                case "OPEN_QUANTITY": return "1000";
+                case "OPEN_QUANTITY": return i.OpenQuantity.ToString();
                 case "OPEN_PRICE": return Format(i.Open);
                 case "VARIATION_OPEN_PRICE": return Format(Math.Round((i.Last - i.Open) / i.Open * 100, 2));
                 case "IMBALANCE": return "0";
@@ -173,6 +178,18 @@ namespace XRemotingServer
                 case "ASK_NUMBER": return (1 + (level + i.Contracts) % 4).ToString();
                 default: return string.Empty;
             }
+        }
+
+        /// <summary>
+        /// The market phase at the time: opening auction before 9:00, continuous trading to 17:25,
+        /// closing auction to 17:30, after-hours trading later.
+        /// </summary>
+        public static string Phase(TimeSpan time)
+        {
+            if (time < new TimeSpan(9, 0, 0)) return "10";
+            if (time < new TimeSpan(17, 25, 0)) return "30";
+            if (time < new TimeSpan(17, 30, 0)) return "40";
+            return "70";
         }
 
         private static string ColumnType(string field)

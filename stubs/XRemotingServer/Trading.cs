@@ -52,6 +52,23 @@ namespace XRemotingServer
             return ids;
         }
 
+        /// <summary>
+        /// The adequacy class and the first MiFID service of the bond account holding the dossier or derivative account.
+        /// </summary>
+        private string[] AccountProfile(User user, string account)
+        {
+            XmlDocument document = new XmlDocument();
+            document.LoadXml(UserState(user));
+            foreach (XmlNode bond in document.SelectNodes("//*[local-name()='BondAccount']"))
+                if (account != null && bond.SelectSingleNode(".//*[(local-name()='IdDossier' or local-name()='CustomerCode') and text()='" + account.Replace("'", "") + "']") != null)
+                {
+                    XmlNode adequacy = bond.SelectSingleNode(".//*[local-name()='AdequacyClass']");
+                    XmlNode service = bond.SelectSingleNode(".//*[local-name()='MifidServiceTypeDetailDesc']");
+                    return new[] { "Classe " + (adequacy == null ? "-" : adequacy.InnerText), service == null ? "" : service.InnerText };
+                }
+            return new[] { "", "" };
+        }
+
         private static string TradingSnapshot(params string[] rows)
         {
             StringBuilder text = new StringBuilder("0~\r\n1TRADING_CODE#TXT####TRADING_CODE#0\r\n1TRADING_RESULT#TXT####TRADING_RESULT#0\r\n"
@@ -158,7 +175,7 @@ namespace XRemotingServer
                     string id = Prepare(order, messages);
                     if (!modify) return new[] { TradingSnapshot(messages), id };
                     return new[] { TradingSnapshot(messages),
-                        TableSnapshot(new[] { "OUT_RISCHIO_COMPLETE", "OUT_SERVICE_TYPE_DESC" }, "Medio", "Ricezione e trasmissione ordini"),
+                        TableSnapshot(new[] { "OUT_RISCHIO_COMPLETE", "OUT_SERVICE_TYPE_DESC" }, AccountProfile(user, existing == null ? null : existing.Account)),
                         TableSnapshot(new[] { "N_QTY", "N_REMAIN_QTY", "N_TOTAL_EXECUTED_QTY" }, existing == null ? new[] { "0", "0", "0" }
                             : new[] { Format(existing.Quantity), Format(existing.Quantity - existing.Executed), Format(existing.Executed) }), id };
                 case "INSERT_ORDER":

@@ -66,8 +66,13 @@ namespace XRemoting.Tests
             string[] snapshot = Read(t => ReadNotification(peer, t, t.Capacity), true).Split('|');
             Assert.Equal(new[] { "ENI", "MTA" }, new[] { snapshot[0], snapshot[1] });
             Assert.Equal(eni.Last, double.Parse(snapshot[4]));
-            fixture.Server.MovePrices();
-            string[] pushed = Read(t => ReadNotification(peer, t, t.Capacity), true).Split('|');
+            string[] pushed = snapshot;
+            StringBuilder text = new StringBuilder(2048);
+            Assert.True(fixture.MoveUntil(delegate
+            {
+                while (ReadNotification(peer, text, text.Capacity)) pushed = text.ToString().Split('|');
+                return pushed[7] == eni.Contracts.ToString();
+            }));
             Assert.Equal(new[] { XRemotingServer.Server.FieldValue(eni, "BID_PRICE_1"), XRemotingServer.Server.FieldValue(eni, "ASK_PRICE_1"),
                 XRemotingServer.Server.FieldValue(eni, "LAST"), eni.Contracts.ToString() }, new[] { pushed[2], pushed[3], pushed[4], pushed[7] });
 

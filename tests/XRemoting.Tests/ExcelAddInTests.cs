@@ -60,14 +60,14 @@ namespace XRemoting.Tests
             UiThread.Host("fill Login3 txtToken 987654");
             UiThread.Host("press Login3 btnOK");
             Assert.True(UiThread.WaitFor(() => completed && Session.LoggedIn));
-            int closed = 0;
-            Assert.True(UiThread.WaitFor(() => (closed += UiThread.CloseMessageBoxes().Length) == 2));
+            HashSet<string> closed = new HashSet<string>();
+            Assert.True(UiThread.WaitFor(() => { closed.UnionWith(UiThread.CloseMessageBoxes()); return closed.Count == 2; }));
             Assert.True(UiThread.WaitFor(UiThread.NoMessageBox));
 
             XRemotingServer.Instrument eni = fixture.Server.Instruments.Find(i => i.StockCode == "ENI");
             Assert.True(UiThread.WaitFor(() => Equals(Value("A1"), eni.Last) && Equals(Value("B1"), eni.Contracts)));
-            fixture.Server.MovePrices();
-            Assert.True(UiThread.WaitFor(() => Equals(Value("A1"), eni.Last) && Equals(Value("B1"), eni.Contracts)));
+            int contracts = eni.Contracts;
+            Assert.True(fixture.MoveUntil(() => eni.Contracts > contracts && Equals(Value("A1"), eni.Last) && Equals(Value("B1"), eni.Contracts)));
 
             UiThread.Host("clear B1");
             Assert.True(UiThread.WaitFor(() => !BridaTra.Server.Sottoscrizioni.TopicIDList.ContainsValue("PRICE:MTA_ENI.CONTRACTS")));

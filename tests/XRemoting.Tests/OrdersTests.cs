@@ -70,6 +70,7 @@ namespace XRemoting.Tests
             Order modify = new Order(order.OrderCode) { Quantity = 20, Price = 6.4 };
             Session.OrderManager.PrepareModifyOrder(modify);
             Assert.Contains("Quantità totale: 10", modify.OrderSummary);
+            Assert.Contains("Classe di rischio: Classe 5", modify.OrderSummary);
             Session.OrderManager.ExecuteModifyOrder(modify);
             Assert.Equal(ErrorLevelType.Executed, modify.ErrorLevel);
             Assert.Equal(20, booked.Quantity);

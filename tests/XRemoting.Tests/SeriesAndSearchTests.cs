@@ -113,11 +113,8 @@ namespace XRemoting.Tests
                 System.Threading.ManualResetEvent changed = new System.Threading.ManualResetEvent(false);
                 serie.FrameUpdated += delegate { changed.Set(); };
                 serie.FrameAdded += delegate { changed.Set(); };
-                double volume = serie.LastFrame.Volume;
-                fixture.Server.MovePrices();
-                Assert.True(changed.WaitOne(10000));
                 XRemotingServer.Instrument eni = fixture.Server.Instruments.Find(i => i.StockCode == "ENI");
-                Assert.Equal(eni.Last, ((Candle)serie.LastFrame).Close);
+                Assert.True(fixture.MoveUntil(() => changed.WaitOne(0) && ((Candle)serie.LastFrame).Close == eni.Last));
             }
         }
     }

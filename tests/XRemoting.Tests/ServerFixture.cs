@@ -30,6 +30,21 @@ namespace XRemoting.Tests
             Server.Stop();
         }
 
+        /// <summary>
+        /// Moves the prices every second until the change is seen: a new subscription reaches the push
+        /// side of the server a moment after the call that makes it returns.
+        /// </summary>
+        public bool MoveUntil(Func<bool> seen)
+        {
+            for (int move = 0; move < 20; move++)
+            {
+                Server.MovePrices();
+                for (int wait = 0; wait < 10; wait++, Thread.Sleep(100))
+                    if (seen()) return true;
+            }
+            return false;
+        }
+
         public static LoginBag Login(string code, string birthDate, string pin, string secret, OrderExecutionMode mode = OrderExecutionMode.RealMode)
         {
             Session.Logout();

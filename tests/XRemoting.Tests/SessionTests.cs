@@ -58,9 +58,12 @@ namespace XRemoting.Tests
             XRemotingServer.Instrument eni = fixture.Server.Instruments.Find(i => i.StockCode == "ENI");
             Assert.Equal(eni.Last, rows[0].Fields["LAST"].GetAsDouble());
 
-            fixture.Server.MovePrices();
-            Message update = collector.WaitFor(m => m.MessageType == MessageTypes.RefreshUpdate);
-            Assert.NotNull(update);
+            Message update = null;
+            Assert.True(fixture.MoveUntil(delegate
+            {
+                lock (collector.Messages) update = collector.Messages.FindLast(m => m.MessageType == MessageTypes.RefreshUpdate);
+                return update != null && update.Fields["CONTRACTS"].GetAsInt() == eni.Contracts;
+            }));
             Assert.Equal("ENI", update.Fields["StockCode"].Content);
             Assert.Equal(eni.Last, update.Fields["LAST"].GetAsDouble());
 

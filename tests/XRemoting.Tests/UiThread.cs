@@ -61,7 +61,7 @@ namespace XRemoting.Tests
             return value;
         }
 
-        public static bool WaitFor(Func<bool> condition, int seconds = 10)
+        public static bool WaitFor(Func<bool> condition, int seconds = 20)
         {
             for (DateTime end = DateTime.Now.AddSeconds(seconds); DateTime.Now < end; Thread.Sleep(100))
                 if (condition()) return true;
