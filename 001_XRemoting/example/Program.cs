@@ -48,13 +48,16 @@ namespace XRemotingExample
                 Session.Login(bag);
                 Console.WriteLine("Logged in ({0}): {1}", bag.LoginMode, Session.InformativaTrading);
                 Run(args[4], args);
-                Session.Logout();
                 return 0;
             }
             catch (XRemotingServerException ex)
             {
                 Console.WriteLine("Server error: " + ex.Message);
                 return 1;
+            }
+            finally
+            {
+                Session.Logout();
             }
         }
 

@@ -54,7 +54,7 @@ namespace XRemoting.Tests
         [Fact]
         public void PeerCommandsGivePricesHistoryAndQuit()
         {
-            ServerFixture.Login("12345", "19700101", "11111", "segreto");
+            ServerFixture.Login("12345", "19700101", "1111", "segreto");
             ServerWorker worker = new ServerWorker();
             IntPtr peer = InitConnection();
             XRemotingServer.Instrument eni = fixture.Server.Instruments.Find(i => i.StockCode == "ENI");
@@ -99,7 +99,7 @@ namespace XRemoting.Tests
             MethodInfo parse = typeof(ServerWorker).Assembly.GetType("BeltaVik.Program").GetMethod("ParseCommandLine", BindingFlags.NonPublic | BindingFlags.Static);
             FieldInfo bag = parse.DeclaringType.GetField("loginParameter", BindingFlags.NonPublic | BindingFlags.Static);
             bag.SetValue(null, new XRemoting.Data.LoginBag());
-            parse.Invoke(null, new object[] { new[] { "-code=54321", "-date=1980-02-02", "-pin=22222", "-token=987654", "-other" } });
+            parse.Invoke(null, new object[] { new[] { "-code=54321", "-date=1980-02-02", "-pin=2222", "-token=987654", "-other" } });
             XRemoting.Data.LoginBag login = (XRemoting.Data.LoginBag)bag.GetValue(null);
             Assert.Equal(new DateTime(1980, 2, 2), login.BirthDay);
             Assert.Equal("00054321", login.UserName);

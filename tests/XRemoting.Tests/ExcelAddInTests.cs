@@ -54,7 +54,7 @@ namespace XRemoting.Tests
             bool completed = false;
             MenuFunctions.LoginCompleted += () => completed = true;
             UiThread.Host("click Login");
-            foreach (string field in new[] { "txtCustCode 54321", "txtBirthDay 02", "txtBirthMonth 02", "txtBirthYear 1980", "txtPIN 22222" })
+            foreach (string field in new[] { "txtCustCode 54321", "txtBirthDay 02", "txtBirthMonth 02", "txtBirthYear 1980", "txtPIN 2222" })
                 UiThread.Host("fill Login1 " + field);
             UiThread.Host("press Login1 btnOK");
             UiThread.Host("fill Login3 txtToken 987654");
@@ -77,7 +77,7 @@ namespace XRemoting.Tests
         public void WizardSearchesAndInsertsFormulas()
         {
             ExcelApplication app = excel.Value;
-            if (!Session.LoggedIn) ServerFixture.Login("12345", "19700101", "11111", "segreto");
+            if (!Session.LoggedIn) ServerFixture.Login("12345", "19700101", "1111", "segreto");
             UiThread.Host("click Wizard");
             UiThread.Host("fill Wizard cboMercato MTA");
             UiThread.Host("fill Wizard txtTestoRicerca Spa");

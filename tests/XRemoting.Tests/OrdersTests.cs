@@ -24,7 +24,7 @@ namespace XRemoting.Tests
         [Fact]
         public void AccountListsFollowTheUserState()
         {
-            ServerFixture.Login("12345", "19700101", "11111", "segreto");
+            ServerFixture.Login("12345", "19700101", "1111", "segreto");
             UserStateManager state = Session.UserStateInfo;
             List<KeyValue> list = new List<KeyValue>();
             state.GetBondAccounts(list, false);
@@ -57,7 +57,7 @@ namespace XRemoting.Tests
         [Fact]
         public void OrderIsInsertedModifiedAndDeleted()
         {
-            ServerFixture.Login("12345", "19700101", "11111", "segreto");
+            ServerFixture.Login("12345", "19700101", "1111", "segreto");
             Order order = NewOrder("ENEL", 10, 6.5);
             Session.OrderManager.PrepareInsertOrder(order);
             Assert.Equal(ErrorLevelType.Ready, order.ErrorLevel);
@@ -90,7 +90,7 @@ namespace XRemoting.Tests
         [Fact]
         public void OrderChecksGiveErrorsAndWarnings()
         {
-            ServerFixture.Login("12345", "19700101", "11111", "segreto");
+            ServerFixture.Login("12345", "19700101", "1111", "segreto");
             Order unknown = NewOrder("NONE", 1, 1);
             Session.OrderManager.PrepareInsertOrder(unknown);
             Assert.Equal(ErrorLevelType.Error, unknown.ErrorLevel);
@@ -109,7 +109,7 @@ namespace XRemoting.Tests
         [Fact]
         public void BalanceFollowsCashAndOpenOrders()
         {
-            ServerFixture.Login("54321", "19800202", "22222", "987654");
+            ServerFixture.Login("54321", "19800202", "2222", "987654");
             Session.BalanceManager.SetNewAmount("CA300", 20000);
             BondAccount account = Session.UserStateInfo.BondAccounts[0];
             Order order = new Order(new InstrumentKey("ISP", "MTA"), account, account.Dossiers[0], account.Mifids[0]) { Sign = OrderSignType.Buy, Quantity = 1000, Price = 3 };
@@ -130,7 +130,7 @@ namespace XRemoting.Tests
         [Fact]
         public void VirtualModeRefusesSetNewAmount()
         {
-            ServerFixture.Login("54321", "19800202", "22222", "987654", OrderExecutionMode.VirtualMode);
+            ServerFixture.Login("54321", "19800202", "2222", "987654", OrderExecutionMode.VirtualMode);
             ApplicationException ex = Assert.Throws<ApplicationException>(() => Session.BalanceManager.SetNewAmount("CA300", 1));
             Assert.Equal("Operation not allowed in virtual mode", ex.Message);
         }
@@ -138,7 +138,7 @@ namespace XRemoting.Tests
         [Fact]
         public void ExtraListsAreLoaded()
         {
-            ServerFixture.Login("12345", "19700101", "11111", "segreto");
+            ServerFixture.Login("12345", "19700101", "1111", "segreto");
             OrderExtraInfo extra = Session.OrderExtraInfo;
             extra.LoadValue();
             Assert.Equal(new[] { "MTA", "MOT" }, Keys(extra.Markets));

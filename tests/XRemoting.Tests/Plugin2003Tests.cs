@@ -52,7 +52,7 @@ namespace XRemoting.Tests
                 });
                 Assert.Equal(new[] { "Login", "Sottoscrizioni", "Monitor", "Versione" }, excel.HostCommandBars.Buttons().Select(b => b.Value.Caption).ToArray());
                 UiThread.Host("click Login");
-                foreach (string field in new[] { "txtCustCode 12345", "txtBirthDay 01", "txtBirthMonth 01", "txtBirthYear 1970", "txtPIN 11111" })
+                foreach (string field in new[] { "txtCustCode 12345", "txtBirthDay 01", "txtBirthMonth 01", "txtBirthYear 1970", "txtPIN 1111" })
                     UiThread.Host("fill Login1 " + field);
                 UiThread.Host("press Login1 btnOK");
                 Assert.True(UiThread.WaitFor(() => OpenForm("Login2") != null));

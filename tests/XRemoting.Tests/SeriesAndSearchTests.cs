@@ -15,7 +15,7 @@ namespace XRemoting.Tests
         public SeriesAndSearchTests(ServerFixture fixtureParam)
         {
             fixture = fixtureParam;
-            ServerFixture.Login("12345", "19700101", "11111", "segreto");
+            ServerFixture.Login("12345", "19700101", "1111", "segreto");
         }
 
         private static List<string> Search(string market, string text, SearchTypeEnum type, SearchModeEnum mode)
@@ -97,6 +97,18 @@ namespace XRemoting.Tests
             AssertSerieMatchesServer(SeriesType.Weekly, 0, 60, false);
             AssertSerieMatchesServer(SeriesType.Monthly, 0, 120, false);
             AssertSerieMatchesServer(SeriesType.TickByTick, 0, 4, false);
+        }
+
+        [Fact]
+        public void WeeklyLiveFrameIsDatedByTheMondayOfItsWeek()
+        {
+            Serie serie = new Serie(SeriesType.Weekly, false, new InstrumentKey("ENI", "MTA"), 1, TimeSpan.Zero, TimeSpan.Zero);
+            serie.AddFrame(new Candle(new DateTime(2026, 12, 7), 10, 10, 10, 10, 1, false));
+            serie.AddTick(new Tick(new DateTime(2026, 12, 14, 9, 30, 0), 11, 2));
+            serie.AddTick(new Tick(new DateTime(2026, 12, 16, 9, 30, 0), 12, 3));
+            Assert.Equal(2, serie.FramesCount);
+            Assert.Equal(new DateTime(2026, 12, 14), serie.LastFrame.Datetimestamp);
+            Assert.Equal(new[] { 11d, 12d, 5d }, new[] { ((Candle)serie.LastFrame).Open, ((Candle)serie.LastFrame).Close, ((Candle)serie.LastFrame).Volume });
         }
 
         [Fact]

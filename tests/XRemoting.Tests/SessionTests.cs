@@ -19,7 +19,7 @@ namespace XRemoting.Tests
         [Fact]
         public void LoginWithPasswordGivesPositionsThenLogsIn()
         {
-            LoginBag bag = ServerFixture.Login("12345", "19700101", "11111", "segreto");
+            LoginBag bag = ServerFixture.Login("12345", "19700101", "1111", "segreto");
             Assert.Equal(LoginMode.LoginWithPassword, bag.LoginMode);
             Assert.True(bag.FirstCharacterPosition >= 1 && bag.SecondCharacterPosition > bag.FirstCharacterPosition);
             Assert.True(Session.LoggedIn);
@@ -29,7 +29,7 @@ namespace XRemoting.Tests
         [Fact]
         public void LoginWithTokenLogsIn()
         {
-            LoginBag bag = ServerFixture.Login("54321", "19800202", "22222", "987654");
+            LoginBag bag = ServerFixture.Login("54321", "19800202", "2222", "987654");
             Assert.Equal(LoginMode.LoginWithToken, bag.LoginMode);
             Assert.True(Session.LoggedIn);
         }
@@ -40,7 +40,7 @@ namespace XRemoting.Tests
             XRemotingServerException ex = Assert.Throws<XRemotingServerException>(() => ServerFixture.Login("54321", "19800202", "99999", "987654"));
             Assert.Contains("PIN", ex.Message);
             Assert.False(Session.LoggedIn);
-            ex = Assert.Throws<XRemotingServerException>(() => ServerFixture.Login("54321", "19800202", "22222", "000000"));
+            ex = Assert.Throws<XRemotingServerException>(() => ServerFixture.Login("54321", "19800202", "2222", "000000"));
             Assert.Equal("Token non valido", ex.Message);
             Assert.False(Session.LoggedIn);
         }
@@ -48,7 +48,7 @@ namespace XRemoting.Tests
         [Fact]
         public void PriceSubscriptionGetsSnapshotThenPushedUpdate()
         {
-            ServerFixture.Login("12345", "19700101", "11111", "segreto");
+            ServerFixture.Login("12345", "19700101", "1111", "segreto");
             Collector collector = new Collector();
             Subscription subscription = Session.SubscribeInfo(SubscriptionType.Price, SubscribeUpdateModes.SnapshotAndRefresh,
                 Session.CreateAutoDispatchQueue(collector.Add), new List<InstrumentKey> { new InstrumentKey("ENI", "MTA"), new InstrumentKey("NONE", "MTA") });

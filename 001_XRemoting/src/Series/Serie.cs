@@ -409,7 +409,7 @@ namespace XRemoting.Series
                     int dayOfWeek = (int)tick.Datetimestamp.DayOfWeek;
                     DateTime dateForCalendar = tick.Datetimestamp.Date;
                     DateTime firstDayWeek = dateForCalendar.AddDays(-dayOfWeek + 1);
-                    return firstDayWeek.AddDays(7);
+                    return firstDayWeek;
                 case SeriesType.Monthly:
                     return new DateTime(tick.Datetimestamp.Year, tick.Datetimestamp.Month, 1);
                 default:

@@ -71,6 +71,7 @@ namespace BeltaVik
 								Thread.Sleep(50);
 							}
 							Console.WriteLine("Servizio completato, avvio Logout");
+							servizio.Close();
 							Session.Logout();
 							Console.WriteLine("Logout completato - EXIT");
 						}
