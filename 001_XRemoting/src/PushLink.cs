@@ -191,6 +191,7 @@ namespace XRemoting
         /// A blocking call to retrieve the datafeed time
         /// </summary>
         /// <returns>Datafeed server time</returns>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         internal DateTime GetDateTime()
         {
             if(status!=PushLinkStatus.Opened)
@@ -205,7 +206,7 @@ namespace XRemoting
             timeArrived = false;
             Send(timeRequest);
 
-            bool timeout = false;
+            bool timeout = timeArrived;
             if(!timeArrived)
             {
                 timeout = timeSemaphore.WaitOne(LOGIN_TIMEOUT, true);
@@ -213,6 +214,10 @@ namespace XRemoting
             if (!timeout)
             {
                 throw new ApplicationException("Timeout in time request message");
+            }
+            if (!timeArrived)
+            {
+                throw new ApplicationException("Time request denied");
             }
 
             return serverDateTime;            
@@ -285,8 +290,8 @@ namespace XRemoting
 
             Hashtable content = new Hashtable();            
             content.Add("PUBLIC_CODE", Session.InternetCode);            
-            byte[] idsProtected = idsCryptor.Encrypt(Encoding.Default.GetBytes(glsCryptor.Key));
-            content.Add(CONTENT_FILTER_PARAMETER, Encoding.Default.GetString(idsProtected));
+            byte[] idsProtected = idsCryptor.Encrypt(PushMessage.CONTENT_ENCODING.GetBytes(glsCryptor.Key));
+            content.Add(CONTENT_FILTER_PARAMETER, PushMessage.CONTENT_ENCODING.GetString(idsProtected));
             loginMessage.SetContent(content);
             loginMessage.EncryptContent(glsCryptor);
 
@@ -413,9 +418,9 @@ namespace XRemoting
             {
                 serverDateTime = DateTime.ParseExact(
                     content[CONTENT_MESSAGE_PARAMETER].ToString(), TIME_FORMAT, CultureInfo.InvariantCulture);                
+                timeArrived = true;
             }
 
-            timeArrived = true;
             timeSemaphore.Set();
         }
 

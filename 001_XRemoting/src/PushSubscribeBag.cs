@@ -53,7 +53,7 @@ namespace XRemoting
                 case SupportedClientServices.Book:
                     return tableBook;
                 case SupportedClientServices.AllPrice:
-                    return tableBookExtended;
+                    return tableAllprices;
                 case SupportedClientServices.Events:
                     return tableEvents;
                 case SupportedClientServices.BookExtended:

@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -115,9 +116,9 @@ namespace XRemotingServer
             foreach (LoginSession session in candidates)
             {
                 byte[] plain = new RC4(session.Gls).Decrypt(content);
-                byte[] filter = new RC4(session.Ids).Encrypt(Encoding.Default.GetBytes(session.Gls));
-                byte[] expected = Encoding.Default.GetBytes("FILTER=" + Encoding.Default.GetString(filter));
-                if (Contains(plain, Encoding.Default.GetBytes("PUBLIC_CODE=" + session.User.InternetCode)) && Contains(plain, expected))
+                byte[] filter = new RC4(session.Ids).Encrypt(Encoding.ASCII.GetBytes(session.Gls));
+                byte[] expected = Encoding.ASCII.GetBytes("FILTER=").Concat(filter).ToArray();
+                if (Contains(plain, Encoding.ASCII.GetBytes("PUBLIC_CODE=" + session.User.InternetCode)) && Contains(plain, expected))
                     return session;
             }
             return null;

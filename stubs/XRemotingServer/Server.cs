@@ -300,7 +300,7 @@ namespace XRemotingServer
             byte[] data = Encoding.UTF8.GetBytes(text);
             if (text.Length > DEFLATE_ABOVE)
             {
-                byte[] plain = Encoding.ASCII.GetBytes(text);
+                byte[] plain = data;
                 Deflater deflater = new Deflater();
                 deflater.SetInput(plain);
                 deflater.Finish();

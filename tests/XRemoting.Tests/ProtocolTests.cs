@@ -5,6 +5,7 @@ using System.Net;
 using System.Text;
 using ICSharpCode.SharpZipLib.Zip.Compression;
 using Xunit;
+using XRemoting.Data;
 using XRemoting.Flow;
 using XRemoting.Push;
 using XRemoting.Snapshot;
@@ -30,7 +31,7 @@ namespace XRemoting.Tests
         }
 
         private const string REPLY = "head|\r\n\r\n1~\r\nMode|TOKEN\r\nRetry|3\r\n|\r\n\r\n"
-            + "0~\r\n1LAST#PRC#0#LAST#SYSTEM#LAST#0\r\n|1\r\n|11000001#ENI#MTA#MTA.ENI#14.5\r\n||\r\n\r\n3~\r\n<error>Sessione scaduta</error>|\r\n\r\n";
+            + "0~\r\n1LAST#PRC#0#LAST#SYSTEM#LAST#0\r\n|1\r\n|11000001#ENI#MTA#MTA.ENI#14.5\r\n||\r\n\r\n3~\r\n<error>Sessione già scaduta</error>|\r\n\r\n";
 
         private static void AssertParts(XRemotingResponseCollection responses)
         {
@@ -40,15 +41,15 @@ namespace XRemoting.Tests
             Assert.Equal("14.5", snapshot.Rows[0].GetString("LAST"));
             Assert.Equal("MTA.ENI", snapshot.Rows[0].PushCode);
             Assert.Equal(ResponseContentTypes.Error, responses[2].Type);
-            Assert.Equal("Sessione scaduta", ((XRemotingServerException)responses[2].Data).Message);
+            Assert.Equal("Sessione già scaduta", ((XRemotingServerException)responses[2].Data).Message);
         }
 
         [Fact]
         public void ResponsePartsAreParsedPlainAndDeflated()
         {
-            AssertParts(new XRemotingResponseCollection(new BodyResponse(Encoding.ASCII.GetBytes(REPLY), null)));
+            AssertParts(new XRemotingResponseCollection(new BodyResponse(Encoding.UTF8.GetBytes(REPLY), null)));
 
-            byte[] plain = Encoding.ASCII.GetBytes(REPLY);
+            byte[] plain = Encoding.UTF8.GetBytes(REPLY);
             Deflater deflater = new Deflater();
             deflater.SetInput(plain);
             deflater.Finish();
@@ -82,10 +83,10 @@ namespace XRemoting.Tests
             Assert.Equal(data.Length - 7, index);
         }
 
-        private static Subscription Subscribe(SubscriptionType type, params string[] rows)
+        private static Subscription Subscribe(SubscriptionType type, string service, params string[] rows)
         {
             Subscription subscription = new Subscription(type, SubscribeUpdateModes.Refresh, new AutoDispatchQueue());
-            StringBuilder text = new StringBuilder("1LAST#PRC#0#LAST#SYSTEM#LAST#0\r\n|" + rows.Length + "\r\n|");
+            StringBuilder text = new StringBuilder("1LAST#PRC#" + service + "#LAST#SYSTEM#LAST#0\r\n|" + rows.Length + "\r\n|");
             foreach (string row in rows) text.Append(row).Append("\r\n");
             subscription.Snapshot = new SnapshotResponse(text.Append('|').ToString(), 0);
             return subscription;
@@ -98,9 +99,9 @@ namespace XRemoting.Tests
             List<string> changes = new List<string>();
             bag.SubscribeChanged += (service, filter) => changes.Add(service + ":" + filter);
 
-            Subscription first = Subscribe(SubscriptionType.Price, "11000001#A#M#M.A#1", "11000001#B#M#M.B#1", "01000001#D#M#M.D#1");
-            Subscription second = Subscribe(SubscriptionType.Price, "11000001#B#M#M.B#1", "11000001#C#M#M.C#1");
-            Subscription orders = Subscribe(SubscriptionType.OrderStatus);
+            Subscription first = Subscribe(SubscriptionType.Price, "0", "11000001#A#M#M.A#1", "11000001#B#M#M.B#1", "01000001#D#M#M.D#1");
+            Subscription second = Subscribe(SubscriptionType.Price, "0", "11000001#B#M#M.B#1", "11000001#C#M#M.C#1");
+            Subscription orders = Subscribe(SubscriptionType.OrderStatus, "0");
             bag.Add(first);
             bag.Add(second);
             bag.Remove(first);
@@ -108,6 +109,80 @@ namespace XRemoting.Tests
             bag.Remove(orders);
             Assert.Equal(new[] { "PriceInfo:M.A#M.B", "PriceInfo:M.A#M.B#M.C", "PriceInfo:M.B#M.C", "Orders:ACTIVATE", "Orders:STOP" }, changes);
             Assert.Throws<System.ApplicationException>(() => bag.Remove(first));
+
+            changes.Clear();
+            Subscription allPrices = Subscribe(SubscriptionType.Price, "AllPrice", "11000001#E#M#M.E#1");
+            Subscription extendedBook = Subscribe(SubscriptionType.ExtendedBook, "6", "11000001#F#M#M.F#1");
+            bag.Add(allPrices);
+            bag.Add(extendedBook);
+            bag.Remove(allPrices);
+            Assert.Equal(new[] { "AllPrice:M.E", "BookExtended:M.F", "AllPrice:" }, changes);
+            Assert.NotNull(allPrices.Snapshot.Columns.GetByPushTagAndService("LAST", SupportedClientServices.AllPrice));
+        }
+
+        [Fact]
+        public void RowsKeepTheirRawArraysAndTheirIndexes()
+        {
+            SnapshotResponse snapshot = new SnapshotResponse("2DATES#DBDATE#0#DATES#SYSTEM#DATES#0\r\n|3\r\n|11000001#A#M#M.A#20240131~20240201\r\n"
+                + "11000001#A#M#M.A#20240202\r\n11000001#B#M#M.B#20240203\r\n|", 0);
+            Row first = snapshot.Rows[0];
+            Assert.Equal(new[] { "31/01/2024", "01/02/2024" }, first.GetStringArray("DATES"));
+            Assert.Equal(new[] { "31/01/2024", "01/02/2024" }, first.GetStringArray("DATES"));
+
+            snapshot.Rows.Remove(snapshot.Rows[1]);
+            Assert.Same(first, snapshot.Rows.GetByMarketCodeStockCode("A", "M"));
+            Assert.Same(first, snapshot.Rows.GetByPushCode("M.A"));
+        }
+
+        [Fact]
+        public void FieldsGiveTheirValueTextAndKeepTheirFormWhenCloned()
+        {
+            DoubleField price = new DoubleField("LAST", false, false, ContainedTypes.PRC);
+            price.SetContent("14.5");
+            StringField contracts = new StringField("CONTRACTS", false, false, ContainedTypes.TXT);
+            contracts.SetContent("7");
+            StringField day = new StringField("DAY", false, false, ContainedTypes.TXT);
+            day.SetContent("31/01/2024");
+            Assert.Equal("14.5", price.GetAsString());
+            Assert.Equal(7, contracts.GetAsInt());
+            Assert.Equal(7d, contracts.GetAsDouble());
+            Assert.Equal(new System.DateTime(2024, 1, 31), day.GetAsDateTime());
+
+            DateTimeField time = new DateTimeField("TIME_LAST", false, false, ContainedTypes.DTE);
+            time.SetContent("09:30:05");
+            Assert.Equal(time.ToString(), time.Clone().ToString());
+            time.SetContent("31/01/2024");
+            Assert.True(time.IsOnlyDate);
+
+            Assert.Contains(new MarketDefinition("MTA", "Mercato telematico"), new HashSet<MarketDefinition> { new MarketDefinition("MTA", "Borsa") });
+        }
+
+        [Fact]
+        public void QueuesBlockWhenDrainedAndOutliveAFailingCallback()
+        {
+            UserMessageQueue queue = new UserMessageQueue();
+            queue.Policy.PolicyType = QueuePolicyType.DiscardOldest;
+            queue.Policy.Limit = 1;
+            queue.Policy.DiscardAmount = -1;
+            queue.Enqueue(new Message(MessageTypes.RefreshUpdate, new Field[0]));
+            queue.Enqueue(new Message(MessageTypes.RefreshUpdate, new Field[0]));
+            Assert.Null(queue.Dispatch(0));
+            System.Diagnostics.Stopwatch waited = System.Diagnostics.Stopwatch.StartNew();
+            Assert.Null(queue.Dispatch(300));
+            Assert.True(waited.ElapsedMilliseconds >= 250);
+
+            List<int> handled = new List<int>();
+            System.Threading.ManualResetEvent second = new System.Threading.ManualResetEvent(false);
+            AutoDispatchQueue autoQueue = new AutoDispatchQueue(message =>
+            {
+                handled.Add(handled.Count);
+                if (handled.Count == 1) throw new System.InvalidOperationException();
+                second.Set();
+            });
+            autoQueue.Enqueue(new Message(MessageTypes.RefreshUpdate, new Field[0]));
+            autoQueue.Enqueue(new Message(MessageTypes.RefreshUpdate, new Field[0]));
+            Assert.True(second.WaitOne(5000));
+            autoQueue.Dispose();
         }
     }
 }

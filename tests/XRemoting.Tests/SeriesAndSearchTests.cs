@@ -112,6 +112,44 @@ namespace XRemoting.Tests
         }
 
         [Fact]
+        public void MinuteLiveFrameNearTheRangeEndUpdatesTheLastCandle()
+        {
+            Serie serie = new Serie(SeriesType.Minutes, false, new InstrumentKey("ENI", "MTA"), 10, new TimeSpan(9, 0, 0), new TimeSpan(17, 25, 0));
+            serie.AddFrame(new Candle(new DateTime(2026, 12, 14, 17, 20, 0), 10, 10, 10, 10, 1, false));
+            serie.AddTick(new Tick(new DateTime(2026, 12, 14, 17, 24, 0), 11, 2));
+            serie.AddTick(new Tick(new DateTime(2026, 12, 15, 9, 3, 0), 12, 3));
+            Assert.Equal(2, serie.FramesCount);
+            Assert.Equal(new[] { 11d, 3d }, new[] { ((Candle)serie[0]).Close, ((Candle)serie[0]).Volume });
+            Assert.Equal(new DateTime(2026, 12, 15, 9, 0, 0), serie.LastFrame.Datetimestamp);
+        }
+
+        private class Bands : Indicator
+        {
+            public override string Id { get { return "BANDS"; } }
+            public override void Calculate(List<Frame> frames)
+            {
+                for (int i = 0; i < frames.Count; i++)
+                    Values[i] = new IndicatorFrame(2) { Values = new[] { ((Candle)frames[i]).Close, ((Candle)frames[i]).Close * 2 } };
+            }
+            public override void CalculateForFrameUpdate(List<Frame> frames, int updatedFrameIndex) { }
+            public override void CalculateForFramesInsert(List<Frame> frames, int insertedFramesIndexStart, int insertedFramesIndexEnd) { }
+            public override void CalculateForFramesDelete(List<Frame> frames, int discardedFrameCount) { }
+        }
+
+        [Fact]
+        public void DerivedIndicatorReadsTheFirstValueOfEachFrame()
+        {
+            Serie serie = new Serie(SeriesType.Daily, false, new InstrumentKey("ENI", "MTA"), 1, TimeSpan.Zero, TimeSpan.Zero);
+            serie.AddFrame(new Candle(new DateTime(2026, 12, 14), 10, 11, 11, 10, 1, false));
+            serie.AddFrame(new Candle(new DateTime(2026, 12, 15), 11, 12, 12, 11, 1, false));
+            Bands bands = new Bands();
+            serie.AddIndicator(bands);
+            Bands derived = new Bands();
+            bands.AddDerivedIndicators(derived);
+            Assert.Equal(new[] { 11d, 22d, 12d, 24d }, new[] { derived.Values[0].GetValue(1), derived.Values[0].GetValue(2), derived.Values[1].GetValue(1), derived.Values[1].GetValue(2) });
+        }
+
+        [Fact]
         public void RefreshedSeriesFollowsThePushedTicks()
         {
             AdditionalSubscriptionParameters parameters = new AdditionalSubscriptionParameters

@@ -145,8 +145,8 @@ namespace XRemoting.Commons
                 //il confronto con DateTime.MinValue va a falsa
 				DateTime myDate = DateTime.Now; 
 				// A time-only value "HH:mm:ss" gets today's date, so the result is greater than
-				// MinValue. Year, month and day are read from two separate Now calls.
-				convertedDate = new DateTime(myDate .Year, DateTime.Now.Month, DateTime.Now.Day, int.Parse(databaseDate.Substring(0,2)), int.Parse(databaseDate.Substring(3,2)), int.Parse(databaseDate.Substring(6,2)));
+				// MinValue. Year, month and day are read from the same Now.
+				convertedDate = new DateTime(myDate .Year, myDate.Month, myDate.Day, int.Parse(databaseDate.Substring(0,2)), int.Parse(databaseDate.Substring(3,2)), int.Parse(databaseDate.Substring(6,2)));
 			}
 			else if (databaseDate.Length == 8)
 			{

@@ -7,7 +7,7 @@ namespace XRemoting.Data
 {
     /// <summary>
     /// Named, typed field of a row. Content stays null until it is set. The GetAs methods convert
-    /// from other field types through ToString.
+    /// from other field types through the value text of ToString.
     /// </summary>
     public abstract class Field : ICloneable
     {
@@ -113,25 +113,21 @@ namespace XRemoting.Data
         {
             if (GetType() == typeof(StringField))
                 return (string)content;
-            // For non-string fields this returns ToString's "Name=value;" form, not the bare
-            // value.
-            return ToString();
+            return GetValueText();
         }
 
         public DateTime GetAsDateTime()
         {
             if (GetType() == typeof(DateTimeField))
                 return (DateTime)content;
-            // Non-DateTimeField types are parsed from the "Name=value;" text, so they are expected
-            // to throw.
-            return DateTime.Parse(ToString());
+            return DateTime.Parse(GetValueText(), XInfoCulture.DateTimeFormat);
         }
 
         public int GetAsInt()
         {
             if (GetType() == typeof(IntField))
                 return (int)content;
-            return Int32.Parse(ToString());
+            return Int32.Parse(GetValueText());
         }
 
         public double GetAsDouble()
@@ -139,7 +135,7 @@ namespace XRemoting.Data
             if (GetType() == typeof(DoubleField))
                 return (double)content;
             // Parsed with XInfoCulture's number format, not the current thread culture.
-            return Double.Parse(ToString(), XInfoCulture.NumberFormat);
+            return Double.Parse(GetValueText(), XInfoCulture.NumberFormat);
         }
 
         public bool GetAsBool()
@@ -148,6 +144,17 @@ namespace XRemoting.Data
                 return (bool)content;
             throw new InvalidCastException("Only BooleanField value can be getted as bool");
         }      
+
+        /// <summary>
+        /// The value part of ToString's "Name=value;" text, or null when there is no content.
+        /// </summary>
+        private string GetValueText()
+        {
+            if (content == null)
+                return null;
+            string text = ToString();
+            return text.Substring(Name.Length + 1, text.Length - Name.Length - 2);
+        }
 
         #region ICloneable Members
         
@@ -224,6 +231,7 @@ namespace XRemoting.Data
             DateTime loadDateTime;
             if (contentRappresentation.Contains(XInfoCulture.DateTimeFormat.DateSeparator))
             {
+                isOnlyTime = false;
                 if (XInfoCulture.IsDate(contentRappresentation, out loadDateTime))
                 {
                     content = loadDateTime;
@@ -234,7 +242,7 @@ namespace XRemoting.Data
             }
 
             // Set before parsing, so this stays true even when parsing then fails and content
-            // becomes null. Clone does not copy this flag.
+            // becomes null.
             isOnlyTime = true;
             //TIME => YYYYMMDDHHMMSS
             if (contentRappresentation.Length == 14)
@@ -274,6 +282,7 @@ namespace XRemoting.Data
         {
             DateTimeField clone = new DateTimeField(Name, IsKey, IsInternal, ContainedType, FieldPushInfo.Service, FieldPushInfo.Tag);
             clone.content = content;
+            clone.isOnlyTime = isOnlyTime;
             return clone;
         }
         #endregion

@@ -52,7 +52,7 @@ namespace XRemoting.Data
         public object Clone()
         {
             FieldsCollection outputValue = new FieldsCollection();
-            foreach (Field field in fieldsDictionary.Values)
+            foreach (Field field in this)
             {
                 outputValue.Add((Field)field.Clone());
             }

@@ -50,10 +50,7 @@ namespace XRemoting.Data
 
         public override int GetHashCode()
         {
-            unchecked
-            {
-                return ((marketCode != null ? marketCode.GetHashCode() : 0) * 397) ^ (description != null ? description.GetHashCode() : 0);
-            }
+            return marketCode != null ? marketCode.GetHashCode() : 0;
         }
     }
 }

@@ -63,7 +63,7 @@ namespace XRemoting.Data
 			XmlNode zz = node.SelectSingleNode(US_X_CODICE , this.xmlManager);
 			if(zz != null)
 			{
-				if(zz.InnerText.ToUpper().Substring(0,2).Equals("CO"))
+				if(zz.InnerText.ToUpper().StartsWith("CO"))
 					this._isConsulenza = true;
 				else
 					this._isConsulenza = false;
@@ -96,6 +96,7 @@ namespace XRemoting.Data
 		/// <returns>true if the specified service equals this service; false otherwise.</returns>
 		public bool Equals(MifidService other)
 		{
+			if (ReferenceEquals(null, other)) return false;
 			return other._operationId == this._operationId && other._serviceId == this._serviceId;
 		}
 

@@ -51,7 +51,7 @@ namespace XRemoting.Flow
         /// forcing to Clear the queue in a session context wont be safely, is not a good idea. 
         /// It can be used by connection in temporary queues.
         /// </summary>
-        public void Clear() { queue.Clear(); }
+        public void Clear() { lock (this) { queue.Clear(); } }
         
         /// <summary>
         /// Method to check the current discard policy for the current queue
@@ -184,6 +184,7 @@ namespace XRemoting.Flow
             // Start the autodispather
             autodispatcher = new Thread(AutoDispatch);
             autodispatcher.Name = "AutoDispatcher";
+            autodispatcher.IsBackground = true;
             autodispatcher.Start();
         }
 
@@ -245,8 +246,14 @@ namespace XRemoting.Flow
                     }
                 }
                 // The delegate is called outside the lock so that Enqueue is not blocked, and an
-                // exception from it ends the dispatch thread.
-                if (firedMessage != null) clientMethod(firedMessage);
+                // exception from it skips that message only.
+                try
+                {
+                    if (firedMessage != null) clientMethod(firedMessage);
+                }
+                catch (System.Exception)
+                {
+                }
             }
         }
 

@@ -31,7 +31,7 @@ namespace XRemoting.Flow
         /// </summary>
         internal override void Enqueue(Message message)
         {
-            lock(this.queue)
+            lock(this)
             {
                 this.queue.Enqueue(message);
                 // The event is set inside the lock, so a waiting Dispatch cannot reset it between
@@ -56,7 +56,7 @@ namespace XRemoting.Flow
 
             if(isSignalled)
             {
-                lock(this.queue)
+                lock(this)
                 {
                     /* Applico la politica di scarto messaggi */
                     base.CheckPolicy();
@@ -65,11 +65,12 @@ namespace XRemoting.Flow
                     if(this.queue.Count > 0)
                     {
                         result = this.queue.Dequeue();
-                        // The event is reset only when the queue is drained, so further Dispatch
-                        // calls keep returning at once while messages remain.
-                        if(this.queue.Count == 0)
-                            this.semaphore.Reset();
                     }
+                    // The event is reset once the queue is drained, also by the discard policy
+                    // or a clear, so further Dispatch calls return at once only while messages
+                    // remain or after Dispose.
+                    if(this.queue.Count == 0 && !this.disposed)
+                        this.semaphore.Reset();
                 }
             }
 

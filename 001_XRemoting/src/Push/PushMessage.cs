@@ -15,6 +15,8 @@ namespace XRemoting.Push
         private const char CONTENT_FIELD_SEPARATOR = ';';
         private const char CONTENT_TAG_VALUE_SPERARTOR = '=';
         internal const string KEY_FIELD_VALUE_COLLECTION = "[KEY]";
+        // A single-byte code page, so that crypted bytes carried as text come through unchanged.
+        internal static readonly Encoding CONTENT_ENCODING = Encoding.GetEncoding(1252);
 
         private SupportedMessageTypes messageType;
         private SupportedMessagesContentModes contentMode;
@@ -99,7 +101,7 @@ namespace XRemoting.Push
         {
             Hashtable parameters = new Hashtable();
 
-            string contentText = Encoding.Default.GetString(Content);
+            string contentText = CONTENT_ENCODING.GetString(Content);
             string[] contentFildes = contentText.Split(CONTENT_FIELD_SEPARATOR);
             int startIndex = 0;
             if (contentFildes[0].IndexOf(CONTENT_TAG_VALUE_SPERARTOR) == -1)
@@ -144,7 +146,7 @@ namespace XRemoting.Push
                 }
             }
 
-            content = Encoding.Default.GetBytes(contentText.ToString());
+            content = CONTENT_ENCODING.GetBytes(contentText.ToString());
         }
 
         internal void EncryptContent(RC4 cryptor)

@@ -176,7 +176,7 @@ namespace XRemoting.Series
         private readonly List<Indicator> derivedIndicators = new List<Indicator>();
 
         /// <summary>
-        /// This wraps each value in a candle whose open, high, low and close are all equal, with a
+        /// This wraps each first value in a candle whose open, high, low and close are all equal, with a
         /// MinValue time, so an indicator can read another indicator's output as price data.
         /// </summary>
         private List<Frame> GetSerieByMyOwnValues()
@@ -184,9 +184,10 @@ namespace XRemoting.Series
             List<Frame> frames = new List<Frame>();
             for (int i = 0; i < this.Values.Count; i++)
             {
-                frames.Add(new Candle(DateTime.MinValue, this.Values[i].Value,
-                    this.Values[i].Value,this.Values[i].Value,this.Values[i].Value
-                    , this.Values[i].Value, true) );
+                double value = GetFirstValue(this.Values[i]);
+                frames.Add(new Candle(DateTime.MinValue, value,
+                    value,value,value
+                    , value, true) );
             }
             return frames;
         }
@@ -196,11 +197,20 @@ namespace XRemoting.Series
             List<Frame> frames = new List<Frame>();
             for (int i = startIndex; i < startIndex+len; i++)
             {
-                frames.Add(new Candle(DateTime.MinValue, this.Values[i].Value,
-                    this.Values[i].Value, this.Values[i].Value, this.Values[i].Value
-                    , this.Values[i].Value, true));
+                double value = GetFirstValue(this.Values[i]);
+                frames.Add(new Candle(DateTime.MinValue, value,
+                    value, value, value
+                    , value, true));
             }
             return frames;
+        }
+
+        /// <summary>
+        /// The first value of a frame, also of one that holds several; an empty frame gives 0.
+        /// </summary>
+        private static double GetFirstValue(IndicatorFrame frame)
+        {
+            return frame.IsEmpty ? 0 : frame.GetValue(1);
         }
     }
 }

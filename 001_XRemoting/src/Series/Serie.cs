@@ -108,7 +108,8 @@ namespace XRemoting.Series
                         DateTime computedTime = lastFrameTimestamp.AddMinutes(size);
                         if (computedTime.Day != lastFrameTimestamp.Day || (IsTimeRangeActive && computedTime.TimeOfDay > EndTimeRange))
                         {
-                            computedTime = new DateTime(computedTime.Year, computedTime.Month, computedTime.Day, startTimeRange.Hours, startTimeRange.Minutes, startTimeRange.Seconds);
+                            DateTime nextDay = lastFrameTimestamp.Date.AddDays(1);
+                            computedTime = new DateTime(nextDay.Year, nextDay.Month, nextDay.Day, startTimeRange.Hours, startTimeRange.Minutes, startTimeRange.Seconds);
                         }
                         return computedTime;
                     case SeriesType.Daily:
@@ -214,10 +215,18 @@ namespace XRemoting.Series
 
         public void AddIndicator(Indicator indicator)
         {
-            indicators.Add(indicator.Id, indicator);
+            locker.AcquireWriterLock(Timeout.Infinite);
+            try
+            {
+                indicators.Add(indicator.Id, indicator);
 
-            indicator.Init(FramesCount);
-            indicator.FiresCalculate(frames);
+                indicator.Init(FramesCount);
+                indicator.FiresCalculate(frames);
+            }
+            finally
+            {
+                locker.ReleaseWriterLock();
+            }
         }
 
         public Indicator GetIndicator(string id)
@@ -252,11 +261,19 @@ namespace XRemoting.Series
                 double value = (double)message.Fields[field].Content;
                 int volume = (int)message.Fields[GRAPH_VOLUME].Content;
 
-                while (framesIndex.ContainsKey(timestamp))
+                locker.AcquireReaderLock(Timeout.Infinite);
+                try
                 {
-                    // risolve i casi in cui 2 tick vengono generti nello
-                    // stesso momento (l'istante è identico)
-                    timestamp = timestamp.AddTicks(1);
+                    while (framesIndex.ContainsKey(timestamp))
+                    {
+                        // risolve i casi in cui 2 tick vengono generti nello
+                        // stesso momento (l'istante è identico)
+                        timestamp = timestamp.AddTicks(1);
+                    }
+                }
+                finally
+                {
+                    locker.ReleaseReaderLock();
                 }
                 AddTick(new Tick(timestamp, value, volume));
             }

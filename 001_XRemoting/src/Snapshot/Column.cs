@@ -201,9 +201,10 @@ namespace XRemoting.Snapshot
             get { return this.precision; }
             set { 
                 this.precision = value;
-                // The separator comes from XInfoCulture. Precision 0 still produces a trailing
-                // separator, for example "0.". A negative precision throws.
-                this.numberFormat = "0" + XInfoCulture.NumberFormat.NumberDecimalSeparator + new string('0',precision); 
+                // In a custom format '.' is the decimal point, whatever the culture's separator.
+                // Precision 0 still produces a trailing separator, for example "0.". A negative
+                // precision throws.
+                this.numberFormat = "0." + new string('0',precision); 
             }
         }
 
@@ -227,8 +228,7 @@ namespace XRemoting.Snapshot
 
         #region internal variables
         /// <summary>
-        /// Used until Precision is set. It has a fixed '.' separator, unlike the culture-based
-        /// format built by Precision.
+        /// Used until Precision is set.
         /// </summary>
         private string numberFormat = "0.###########";
         private int bookLevel = int.MinValue;

@@ -135,8 +135,8 @@ namespace XRemoting.Snapshot
         {
             foreach (Column col in this)
             {
-                if (col.PushTag == pushTag &&
-                    col.Service == ((int)service).ToString())
+                if (col.PushTag == pushTag && !string.IsNullOrEmpty(col.Service) &&
+                    (SupportedClientServices)Enum.Parse(typeof(SupportedClientServices), col.Service, true) == service)
                 {
                     return col;
                 }

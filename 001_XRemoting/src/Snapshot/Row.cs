@@ -262,7 +262,7 @@ namespace XRemoting.Snapshot
         /// <returns>Array of values</returns>
         public string[] GetStringArray(int index)
         {
-            string[] arrayData = (string[])InnerList[index];
+            string[] arrayData = (string[])((string[])InnerList[index]).Clone();
             for(int i = 0;i<arrayData.Length;i++)
             {
                 arrayData[i]=this.GetFormatted(arrayData[i],index);

@@ -27,11 +27,11 @@ namespace XRemoting.Snapshot
         public new void Remove(Row item)
         {
             string primaryKey = XInfoCulture.GeneratePrimaryKey(item.StockCode, item.MarketCode);
-            // Removing a duplicate row drops the index entry even if it pointed to another row
+            // An index entry is dropped only when it points to this row, not to another row
             // with the same key.
-            if (index.ContainsKey(primaryKey))
+            if (index.ContainsKey(primaryKey) && index[primaryKey] == item)
                 index.Remove(primaryKey);
-            if (!string.IsNullOrEmpty(item.PushCode) && pushIndex.ContainsKey(item.PushCode))
+            if (!string.IsNullOrEmpty(item.PushCode) && pushIndex.ContainsKey(item.PushCode) && pushIndex[item.PushCode] == item)
                 pushIndex.Remove(item.PushCode);
             base.Remove(item);
         }

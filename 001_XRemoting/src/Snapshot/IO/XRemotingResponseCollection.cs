@@ -108,8 +108,8 @@ namespace XRemoting.Snapshot.IO
             }
 
             // Estraggo la risposta testuale
-            System.Text.Encoding enc = System.Text.Encoding.ASCII;
-            // The text is decoded as ASCII, so any byte above 127 becomes '?'.
+            System.Text.Encoding enc = System.Text.Encoding.UTF8;
+            // Decoded as UTF-8, like the uncompressed reply read by StreamReader.
             return enc.GetString(inflatedContent.ToArray());
         }
     }
