@@ -51,6 +51,15 @@ namespace XRemoting.Tests
             UiThread.Host("set D1 =ZENVIRELXSUBSCRIBE(\"QUOTE\",\"MTA\",\"ENI\",\"LAST\")");
             Assert.Equal(new object[] { "#N/D!", "#N/D!", "#ELEM!", "#SERV!" }, new[] { Value("A1"), Value("B1"), Value("C1"), Value("D1") });
 
+            UiThread.Host("click Login");
+            foreach (string field in new[] { "txtCustCode 12345", "txtBirthDay 01", "txtBirthMonth 01", "txtBirthYear 1970", "txtPIN 1111" })
+                UiThread.Host("fill Login1 " + field);
+            UiThread.Host("press Login1 btnOK");
+            Assert.True(UiThread.WaitFor(() => UiThread.Get(() => Application.OpenForms["Login2"] != null)));
+            UiThread.Host("press Login2 btnOK");
+            Assert.True(UiThread.Get(() => Application.OpenForms["Login2"] != null));
+            UiThread.Host("press Login2 btnCancel");
+
             bool completed = false;
             MenuFunctions.LoginCompleted += () => completed = true;
             UiThread.Host("click Login");
@@ -71,6 +80,13 @@ namespace XRemoting.Tests
 
             UiThread.Host("clear B1");
             Assert.True(UiThread.WaitFor(() => !BridaTra.Server.Sottoscrizioni.TopicIDList.ContainsValue("PRICE:MTA_ENI.CONTRACTS")));
+
+            Microsoft.Office.Interop.Excel.IRTDUpdateEvent callback = BridaTra.Server._callback;
+            UiThread.Run(() => app.Quit());
+            Assert.True(BridaTra.Server.threadUpdate.Join(5000) && BridaTra.Server.threadSnapshot.Join(5000));
+            new BridaTra.Server().ServerStart(callback);
+            object shown = Value("A1");
+            Assert.True(fixture.MoveUntil(() => !Equals(eni.Last, shown) && Equals(Value("A1"), eni.Last)));
         }
 
         [Fact]

@@ -56,6 +56,8 @@ namespace XRemoting.Tests
                     UiThread.Host("fill Login1 " + field);
                 UiThread.Host("press Login1 btnOK");
                 Assert.True(UiThread.WaitFor(() => OpenForm("Login2") != null));
+                UiThread.Host("press Login2 btnOK");
+                Assert.NotNull(OpenForm("Login2"));
                 UiThread.Host("press Login2 btnCancel");
 
                 UiThread.Host("click Sottoscrizioni");
@@ -79,6 +81,17 @@ namespace XRemoting.Tests
             {
                 Program.Excel = previous;
             }
+        }
+
+        [Fact]
+        public void RtdServerThreadsEndWhenExcelTerminatesItAndStartAgain()
+        {
+            Server2003.Init();
+            new Server2003().ServerTerminate();
+            Assert.True(Server2003.threadUpdate.Join(5000) && Server2003.threadSnapshot.Join(5000));
+            new Server2003().ServerStart(null);
+            Assert.True(Server2003.threadUpdate.IsAlive && Server2003.threadSnapshot.IsAlive);
+            new Server2003().ServerTerminate();
         }
 
         private static Message PriceMessage(MessageTypes type, string last)

@@ -40,7 +40,9 @@ namespace BridaTra
 		private void btnOK_Click(object sender, EventArgs e)
 		{
 			// Only the first character of each box is read; MaxLength is 1, so each box holds at
-			// most one character.
+			// most one character. The form stays open until both boxes hold one.
+			if (txtPass1.TextLength == 0 || txtPass2.TextLength == 0)
+				return;
 			loginParameter.FirstCharacterOfPassword = txtPass1.Text.ToCharArray()[0];
 			loginParameter.SecondCharacterOfPassword = txtPass2.Text.ToCharArray()[0];
 			Login2Complete(loginParameter);

@@ -56,7 +56,7 @@ namespace BridaTra
         private static bool SnapshotRequired = false;
 
         /// <summary>
-        /// Every Server instance adds its own handlers to static events, and they stay registered.
+        /// Every Server instance adds its own handlers to static events, until ServerTerminate.
         /// </summary>
         public Server()
         {
@@ -68,7 +68,7 @@ namespace BridaTra
         [ComRegisterFunction()]
         public static void RegisterFunction(Type type)
         {
-            Registry.ClassesRoot.CreateSubKey(GetSubKeyName(type));
+            Registry.ClassesRoot.CreateSubKey(GetSubKeyName(type)).Close();
         }
 
         [ComUnregisterFunction()]
@@ -178,24 +178,32 @@ namespace BridaTra
             }
         }
 
+        /// <summary>
+        /// A server started again after ServerTerminate starts again the threads that login started.
+        /// </summary>
         public int ServerStart(Microsoft.Office.Interop.Excel.IRTDUpdateEvent CallbackObject)
         {
             _callback = CallbackObject;
+            if (threadUpdate != null && !updating)
+                Init();
             return 1;
         }
 
         public void ServerTerminate()
         {
+            updating = false;
+            CellUpdateNeeded -= new CellUpdateNeededHandler(this.CallRefresh);
+            Sottoscrizioni.SnapshotNeeded -= new ListaSottoscrizioniCella.SnapshotNeededHandler(this.AvviaAggiornamento);
             ServerDispose();
         }
 
         public static void Init()
         {
+            updating = true;
             threadSnapshot = new Thread(new ThreadStart(ExecuteSnapshot));
             threadSnapshot.Start();
 
             threadUpdate = new Thread(new ThreadStart(TryUpdating));
-            updating = true;
             threadUpdate.Start();
         }
 
@@ -210,7 +218,7 @@ namespace BridaTra
             while (updating)
             {
                 bool checked_ok = false;
-                while (!checked_ok)
+                while (!checked_ok && updating)
                 {
                     try
                     {
@@ -228,12 +236,12 @@ namespace BridaTra
         }
 
         /// <summary>
-        /// Polls the flag every 200 ms. The flag is cleared before the snapshot runs, so a request
-        /// arriving during a run triggers another run.
+        /// Polls the flag every 200 ms while updating is set. The flag is cleared before the snapshot
+        /// runs, so a request arriving during a run triggers another run.
         /// </summary>
         public static void ExecuteSnapshot()
         {
-            while (true)
+            while (updating)
             {
                 if (SnapshotRequired)
                 {
@@ -312,7 +320,7 @@ namespace BridaTra
         /// <summary>
         /// instrKey is "MarketCode_StockCode". Only instruments present in ValuesHT are processed.
         /// Every field is stored, but only fields with a topic id are queued for Excel. numMessaggi
-        /// rises by two for a subscribed message and by one otherwise.
+        /// rises by one for each message.
         /// </summary>
         private static void PushMessage(XRemoting.Data.Message message, ServiceTable servTab)
         {
@@ -346,7 +354,6 @@ namespace BridaTra
                             Sottoscrizioni.monData.numAggiornamentiRicevutiValoriMonitorati++;
                         }
                     }
-                    Sottoscrizioni.monData.numMessaggi++;
 
                     CellUpdateNeeded();
                 }

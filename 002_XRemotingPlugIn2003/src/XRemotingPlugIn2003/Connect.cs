@@ -117,6 +117,9 @@ namespace XRemotingPlugIn2003
         /// <seealso class='IDTExtensibility2' />
         public void OnDisconnection(Extensibility.ext_DisconnectMode disconnectMode, ref System.Array custom)
         {
+            timerMonitor.Dispose();
+            MenuFunctions.LoginCompleted -= new MenuFunctions.LoginCompletedHandler(this.InitAfterLogin);
+            MenuFunctions.MonitorStart -= new MenuFunctions.MonitorStartHandler(this.InitMonitor);
         }
 
         /// <summary>Implements the OnAddInsUpdate method of the IDTExtensibility2 interface. Receives notification when the collection of Add-ins has changed.</summary>

@@ -129,11 +129,11 @@ namespace XRemotingPlugIn2003
 			string instrCode = fieldCode.Substring(0, fieldCode.LastIndexOf("."));
 			InstrumentKey strum = Code2InstrKey(instrCode);
 			TopicIDList.Remove(index);
+			monData.numValoriOsservati--;
 			if(localTable.ElemCountHT.Decrement(instrCode) == 0)
 			{
 				Remove(strum, serv);
 				GetServiceTable(serv).RemoveInstrument(instrCode);
-				monData.numValoriOsservati--;
 			}
 			else
 			{

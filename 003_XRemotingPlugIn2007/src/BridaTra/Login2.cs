@@ -165,7 +165,10 @@ namespace BridaTra{
 
 		private void btnOK_Click(object sender, System.EventArgs e)
 		{			
-			// Each box has MaxLength 1, so the first character is the whole entry.
+			// Each box has MaxLength 1, so the first character is the whole entry. The form stays
+			// open until both boxes hold one.
+			if (this.txtPass1.TextLength == 0 || this.txtPass2.TextLength == 0)
+				return;
 			loginParameter.FirstCharacterOfPassword = txtPass1.Text.ToCharArray()[0];
 			loginParameter.SecondCharacterOfPassword = txtPass2.Text.ToCharArray()[0];
 			Login2Complete(loginParameter);

@@ -38,7 +38,7 @@ namespace BridaTra{
         [ComRegisterFunction]
         public static void RegisterFunction(Type type)
         {
-            Registry.ClassesRoot.CreateSubKey(GetSubKeyName(type));
+            Registry.ClassesRoot.CreateSubKey(GetSubKeyName(type)).Close();
         }
 
         [ComUnregisterFunction]
@@ -210,21 +210,28 @@ namespace BridaTra{
         public int ServerStart(Excel.IRTDUpdateEvent CallbackObject)
         {
             _callback = CallbackObject;
+            // A server started again after ServerTerminate starts again the threads that login
+            // started.
+            if (threadUpdate != null && !updating)
+                Init();
             return 1;
         }//EndServerStart
 
         public void ServerTerminate()
         {
+            updating = false;
+            CellUpdateNeeded -= new CellUpdateNeededHandler(CallRefresh);
+            Sottoscrizioni.SnapshotNeeded -= new ListaSottoscrizioniCella.SnapshotNeededHandler(AvviaAggiornamento);
             ServerDispose();
         }//EndServerTerminate
 
         public static void Init()
         {
-            // The snapshot thread loops forever. The update thread runs while updating stays true.
+            // Both threads run while updating stays true, until ServerTerminate.
+            updating = true;
             threadSnapshot = new System.Threading.Thread(new System.Threading.ThreadStart(ExecuteSnapshot));
             threadSnapshot.Start();
             threadUpdate = new System.Threading.Thread(new System.Threading.ThreadStart(TryUpdating));
-            updating = true;
             threadUpdate.Start();
         }
 
@@ -239,9 +246,9 @@ namespace BridaTra{
             while (updating)
             {
                 OKsend = false;
-                // A failing UpdateNotify is retried every 50 ms until it succeeds, so a
-                // notification is delayed rather than skipped.
-                while (!OKsend)
+                // A failing UpdateNotify is retried every 50 ms until it succeeds or the server
+                // terminates, so a notification is delayed rather than skipped.
+                while (!OKsend && updating)
                 {
                     try
                     {
@@ -261,7 +268,7 @@ namespace BridaTra{
         }
         public static void ExecuteSnapshot()
         {
-            while (true)
+            while (updating)
             {
                 if (SnapshotRequired)
                 {
@@ -369,7 +376,6 @@ namespace BridaTra{
 
                         }
                     }
-                    Sottoscrizioni.monData.numMessaggi++;
                     //Notifico ad Excel che ci sono nuovi valori
                     CellUpdateNeeded();
                 }

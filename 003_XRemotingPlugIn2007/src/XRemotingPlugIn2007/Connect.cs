@@ -124,6 +124,10 @@ namespace XRemotingPlugIn2007
             // Persists the interval the user may have changed during the session.
             Properties.Settings.Default.ThreadInterval = BridaTra.Server.ThreadInterval;
             Properties.Settings.Default.Save();
+            if (timerMonitor != null)
+                timerMonitor.Dispose();
+            XTypes.MenuFunctions.LoginCompleted -= new XTypes.MenuFunctions.LoginCompletedHandler(InitAfterLogin);
+            XTypes.MenuFunctions.MonitorStart -= new XTypes.MenuFunctions.MonitorStartHandler(this.InitMonitor);
 
             _logger.LogData("APPLICATION", "DISCONNECT", "", "", "");
 			_logger.Close();

@@ -160,6 +160,8 @@ namespace XRemotingPlugIn2007
 
             TopicIDList.Remove(index);
 
+            monData.numValoriOsservati--;
+
             //se non ci sono più elementi sottoscritti rimuovo lo strumento dalla tabella
             if (serviceTab.ElemCountHT.Decrement(instrCode) == 0)
             {
@@ -168,8 +170,6 @@ namespace XRemotingPlugIn2007
                 Remove(strum, serv);
 
                 GetServiceTable(serv).RemoveInstrument(instrCode);
-
-                monData.numValoriOsservati--;
             }
             else
                 GetServiceTable(serv).SetElementTopicID(instrCode, elem, 0);
