@@ -157,12 +157,13 @@ namespace XRemotingPlugIn2007UDF
 
             // The Programmable subkey is what lets Excel list this COM class as an automation
             // add-in whose public methods act as worksheet functions.
-            Registry.ClassesRoot.CreateSubKey(GetSubKeyName(type, "Programmable"));
-			RegistryKey key = Registry.ClassesRoot.OpenSubKey(GetSubKeyName(type, "InprocServer32"), true);
-
-            // The default value of InprocServer32 is set to the full path of mscoree.dll, so COM
-            // loads the class through the .NET runtime.
-            key.SetValue("", System.Environment.SystemDirectory + @"\mscoree.dll", RegistryValueKind.String);
+            Registry.ClassesRoot.CreateSubKey(GetSubKeyName(type, "Programmable")).Close();
+			using (RegistryKey key = Registry.ClassesRoot.OpenSubKey(GetSubKeyName(type, "InprocServer32"), true))
+            {
+                // The default value of InprocServer32 is set to the full path of mscoree.dll, so COM
+                // loads the class through the .NET runtime.
+                key.SetValue("", System.Environment.SystemDirectory + @"\mscoree.dll", RegistryValueKind.String);
+            }
 
             _logger.LogData(System.Environment.SystemDirectory + @"\mscoree.dll", "", "", "", "");
 		}

@@ -41,7 +41,7 @@ namespace XRemotingPlugIn2007UDF
 
             // Started without waiting, so the log line below is written whether or not regasm
             // succeeds.
-            System.Diagnostics.Process.Start(runtimeDir, "/codebase " + '"' + codeBase + '"');
+            System.Diagnostics.Process.Start(runtimeDir, "/codebase " + '"' + codeBase + '"').Dispose();
             _logger.LogData(runtimeDir + "  " + "/codebase " + '"' + codeBase + '"', string.Empty, string.Empty, string.Empty, string.Empty);
         }
 

@@ -99,6 +99,9 @@ namespace BeltaVik
             try
             {
                 CloseSubscriptions();
+                DeinitConnection(connection);
+                // Done here, so the finalizer does not release the connection a second time.
+                GC.SuppressFinalize(this);
             }
             catch (Exception e)
             {
@@ -364,10 +367,8 @@ namespace BeltaVik
                 Prezzo prezzo = null;
                 if (hashPrezzi.ContainsKey(cm))
                 {
+                    // Updated in place, so on a parse error the entry keeps its earlier values.
                     prezzo = (Prezzo)hashPrezzi[cm];
-                    // Taken out and added back at the end, so on a parse error the entry is lost
-                    // and the next update starts from a new Prezzo.
-                    hashPrezzi.Remove(cm);
                 }
                 if (prezzo == null)
                 {
@@ -388,7 +389,7 @@ namespace BeltaVik
                         if (f.Name == "VOLUME" && f.Content != null) prezzo.volume = UInt32.Parse(f.Content.ToString());
                     }
 
-                    hashPrezzi.Add(cm, prezzo);
+                    hashPrezzi[cm] = prezzo;
 
                     // send notification
                     string txt = cm + "|" + prezzo.risultato();

@@ -354,10 +354,14 @@ namespace XRemotingPlugIn2007UDF.XTypes
                     Log(Encoding.Default.GetBytes(_lineBuffer.ToString()));
                 }
                 finally
-                { if (lockTaken) Monitor.Exit(_lineBuffer); }
+                {
+                    // The line is cleared while the lock is still held, so it cannot wipe the next
+                    // caller's line.
+                    _lineBuffer.Length = 0;
+                    if (lockTaken) Monitor.Exit(_lineBuffer);
+                }
             }
             catch { result = false; } //No throw because it's a log!
-            finally { _lineBuffer.Length = 0; }
             return result;
         }
 
@@ -430,16 +434,15 @@ namespace XRemotingPlugIn2007UDF.XTypes
                         Log(Encoding.Default.GetBytes(_lineBuffer.ToString()));
                     }
                     finally
-                    { if (lockTaken) Monitor.Exit(_lineBuffer); }
+                    {
+                        _lineBuffer.Length = 0;
+                        if (lockTaken) Monitor.Exit(_lineBuffer);
+                    }
                     result = true;
                 }
                 catch (Exception)
                 {
                     result = false;
-                }
-                finally
-                {
-                    _lineBuffer.Length = 0;
                 }
             }
             return result;
@@ -482,16 +485,15 @@ namespace XRemotingPlugIn2007UDF.XTypes
                         Log(Encoding.Default.GetBytes(_lineBuffer.ToString()));
                     }
                     finally
-                    { if (lockTaken) Monitor.Exit(_lineBuffer); }
+                    {
+                        _lineBuffer.Length = 0;
+                        if (lockTaken) Monitor.Exit(_lineBuffer);
+                    }
                     result = true;
                 }
                 catch (Exception)
                 {
                     result = false;
-                }
-                finally
-                {
-                    _lineBuffer.Length = 0;
                 }
             }
             return result;

@@ -72,7 +72,7 @@ namespace XRemotingPlugIn2007UDF.XTypes
             {
                 // The mode is checked before any stack walk, so a filtered call costs only this
                 // comparison.
-                if (_traceMode == TraceMode.Exceptions) return;
+                if (_traceMode < TraceMode.Exceptions) return;
 
                 string methodName = string.Empty;
                 string className = string.Empty;
@@ -91,7 +91,7 @@ namespace XRemotingPlugIn2007UDF.XTypes
         {
             try
             {
-                if (_traceMode == TraceMode.Exceptions) return;
+                if (_traceMode < TraceMode.Exceptions) return;
 
                 string methodName = string.Empty;
                 string className = string.Empty;
