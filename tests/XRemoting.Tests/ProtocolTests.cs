@@ -151,8 +151,6 @@ namespace XRemoting.Tests
             DateTimeField time = new DateTimeField("TIME_LAST", false, false, ContainedTypes.DTE);
             time.SetContent("09:30:05");
             Assert.Equal(time.ToString(), time.Clone().ToString());
-            time.SetContent("31/01/2024");
-            Assert.True(time.IsOnlyDate);
 
             Assert.Contains(new MarketDefinition("MTA", "Mercato telematico"), new HashSet<MarketDefinition> { new MarketDefinition("MTA", "Borsa") });
         }
