@@ -179,6 +179,31 @@ namespace XRemoting.Tests
             Assert.Equal(1001, stock.instrInTable.Count);
         }
 
+        private class TraceCollector : XRemotingPlugIn2007UDF.XTypes.IXTraceLogger
+        {
+            public readonly List<string> Messages = new List<string>();
+            public void LogMessage(XRemotingPlugIn2007UDF.XTypes.XTraceMessage message) { lock (Messages) Messages.Add(message.Message); }
+            public void Destroy() { }
+            public bool IgnoreWebMessages { get { return true; } }
+            public bool IgnorePushMessages { get { return true; } }
+            public bool IgnoreDebugLog { get { return true; } }
+        }
+
+        [Fact]
+        public void ErrorsAreTracedInTheExceptionsMode()
+        {
+            Type trace = typeof(XRemotingPlugIn2007UDF.Connect).Assembly.GetType("XRemotingPlugIn2007UDF.XTypes.XTrace");
+            trace.GetProperty("TraceMode").SetValue(null, XRemotingPlugIn2007UDF.XTypes.TraceMode.Exceptions);
+            TraceCollector collector = new TraceCollector();
+            trace.GetMethod("AddTraceLogger").Invoke(null, new object[] { collector });
+            trace.GetMethod("TraceError", new[] { typeof(string) }).Invoke(null, new object[] { "connessione persa" });
+            trace.GetMethod("TraceError", new[] { typeof(Exception), typeof(string) }).Invoke(null, new object[] { new InvalidOperationException("risposta vuota"), null });
+            trace.GetMethod("TraceEvent").Invoke(null, new object[] { "avvio" });
+            Assert.True(UiThread.WaitFor(() => { lock (collector.Messages) return collector.Messages.Count == 2; }, 5));
+            Assert.Contains("connessione persa", collector.Messages);
+            trace.GetMethod("RemoveTraceLogger").Invoke(null, new object[] { collector });
+        }
+
         [Fact]
         public void ComClassesRegisterAndUnregister()
         {
