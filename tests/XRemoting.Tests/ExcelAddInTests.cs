@@ -205,6 +205,22 @@ namespace XRemoting.Tests
         }
 
         [Fact]
+        public void LogLinesFromTwoThreadsStayWhole()
+        {
+            string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "filelogger-" + Guid.NewGuid().ToString("N") + ".log");
+            Type type = typeof(XRemotingPlugIn2007UDF.Connect).Assembly.GetType("XRemotingPlugIn2007UDF.XTypes.FileLogger");
+            object logger = Activator.CreateInstance(type, path);
+            type.GetProperty("TimeStampFormat").SetValue(logger, "");
+            type.GetProperty("AutoLogThreadID").SetValue(logger, false);
+            Func<string, bool> log = (Func<string, bool>)Delegate.CreateDelegate(typeof(Func<string, bool>), logger, type.GetMethod("Log", new[] { typeof(string) }));
+            System.Threading.Tasks.Parallel.For(0, 2, n => { for (int i = 0; i < 3000; i++) log(new string((char)('a' + n), 40)); });
+            type.GetMethod("Destroy").Invoke(logger, null);
+            string[] lines = System.IO.File.ReadAllLines(path);
+            Assert.Equal(6000, lines.Count(l => l == new string('a', 40) || l == new string('b', 40)));
+            System.IO.File.Delete(path);
+        }
+
+        [Fact]
         public void ComClassesRegisterAndUnregister()
         {
             foreach (Type type in new[] { typeof(XRemotingPlugIn2007UDF.Connect), typeof(BridaTra.Server) })
