@@ -80,8 +80,8 @@ namespace XRemoting.Commons
 			long tIndex = 0;
 			for (int i = 0; i < plainDataParam.Length; i++)
 			{
-				sIndex = (sIndex + 1) % 255;
-				tIndex = (tIndex + workingBox[sIndex]) % 255;
+				sIndex = (sIndex + 1) % BOX_SIZE;
+				tIndex = (tIndex + workingBox[sIndex]) % BOX_SIZE;
 				byte temp = workingBox[sIndex];
 				workingBox[sIndex] = workingBox[tIndex];
 				workingBox[tIndex] = temp;

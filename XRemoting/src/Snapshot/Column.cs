@@ -289,31 +289,31 @@ namespace XRemoting.Snapshot
 				try {
 					
 					//Impostazione del nome colonna
-					this.name = tokens[0].Substring(1);
+					this.name = tokens[Constants.POS_COL_NAME].Substring(1);
 
 					//Impostazione del tipo
-					this.type = (ContainedTypes)Enum.Parse(typeof(ContainedTypes), tokens[1], true);
+					this.type = (ContainedTypes)Enum.Parse(typeof(ContainedTypes), tokens[Constants.POS_COL_TYPE], true);
 
 					//Get del flag di scopo
-					this.scope = (ColumnScope) int.Parse(tokens[0].Substring(0,1));
+					this.scope = (ColumnScope) int.Parse(tokens[Constants.POS_COL_VISIBLE].Substring(0,1));
 
 					//Impostazione del servizio di Push (nullable)
-					this.service = tokens[2];
+					this.service = tokens[Constants.POS_COL_SERVICE];
 
 					//Impostazione del tag di Push (nullable)
-					this.pushTag = tokens[3];
+					this.pushTag = tokens[Constants.POS_COL_PUSHCODE];
 
 
 					//Impostazione della categoria colonna
-					this.category = tokens[4];
+					this.category = tokens[Constants.POS_COL_CATEGORY];
 
 					//Impostazione identifiicativo colonna dal database
-					this.DbIdentifier = tokens[5];
+					this.DbIdentifier = tokens[Constants.POS_COL_DB_ID];
 					
 					//Impostazione blink mode
-					if (tokens[6].Length == 0) tokens[6] = "0";
+					if (tokens[Constants.POS_COL_BLINK_MODE].Length == 0) tokens[Constants.POS_COL_BLINK_MODE] = "0";
 					// An empty blink token means mode 0.
-					this.blinkMode = (BlinkMode) int.Parse(tokens[6]);
+					this.blinkMode = (BlinkMode) int.Parse(tokens[Constants.POS_COL_BLINK_MODE]);
 
 				} catch(Exception e) {
 					//Propago l'eccezione con messaggio

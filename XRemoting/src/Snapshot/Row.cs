@@ -310,10 +310,10 @@ namespace XRemoting.Snapshot
             string[] arrRowBuffer = rowBuffer.Split('#');
             if(arrRowBuffer.Length >= 4)
             {
-                row.rowFlags = new Flags(arrRowBuffer[0]);
-                row.stockCode = arrRowBuffer[1];
-                row.market = arrRowBuffer[2];
-                row.pushCode = arrRowBuffer[3];
+                row.rowFlags = new Flags(arrRowBuffer[Constants.COL_FLAGS]);
+                row.stockCode = arrRowBuffer[Constants.COL_CODICE_TITOLO];
+                row.market = arrRowBuffer[Constants.COL_MARKET];
+                row.pushCode = arrRowBuffer[Constants.COL_CODICE_PUSH];
 
                 if(parentParam.Columns.Count != arrRowBuffer.Length-4)
                 {

@@ -382,7 +382,7 @@ namespace XRemoting
                 message.DecryptContent(idsCryptor);
             }
 
-            if((int)message.ContentType == 0
+            if(message.ContentType == SupportedMessagesContentTypes.Login
                 || message.ContentType == SupportedMessagesContentTypes.SLogin)
             {
                 ParseLoginResponse(message);

@@ -200,7 +200,7 @@ namespace XRemoting.XInfo
 
 		internal static bool IsNumeric (char data)
 		{
-			int ascii = (int) data;
+			int ascii = data;
 			if ((ascii >= 48 && ascii <= 57) || (ascii == 44 || ascii == 46))
 				return true;
 			else

@@ -84,13 +84,13 @@ namespace XRemoting.Snapshot
 
         public Flags(string flagsFromSnapShotParam)
         {
-            profile = (InfoProfileLevel)int.Parse(flagsFromSnapShotParam.Substring(0, 1));
-            push = flagsFromSnapShotParam.Substring(1, 1).Equals(PULL_PROTOCOL_TRUE_VALUE);
-            alarms = flagsFromSnapShotParam.Substring(2, 1).Equals(PULL_PROTOCOL_TRUE_VALUE);
-            graphs = flagsFromSnapShotParam.Substring(3, 1).Equals(PULL_PROTOCOL_TRUE_VALUE);
-            timeSales = flagsFromSnapShotParam.Substring(4, 1).Equals(PULL_PROTOCOL_TRUE_VALUE);
-            tradeButtons = flagsFromSnapShotParam.Substring(5, 1).Equals(PULL_PROTOCOL_TRUE_VALUE);
-            string szBookLevels = flagsFromSnapShotParam.Substring(6, 2);
+            profile = (InfoProfileLevel)int.Parse(flagsFromSnapShotParam.Substring(Constants.POS_FLG_DELAY, 1));
+            push = flagsFromSnapShotParam.Substring(Constants.POS_FLG_PULL, 1).Equals(PULL_PROTOCOL_TRUE_VALUE);
+            alarms = flagsFromSnapShotParam.Substring(Constants.POS_FLG_ALARMS, 1).Equals(PULL_PROTOCOL_TRUE_VALUE);
+            graphs = flagsFromSnapShotParam.Substring(Constants.POS_FLG_GRAPHS, 1).Equals(PULL_PROTOCOL_TRUE_VALUE);
+            timeSales = flagsFromSnapShotParam.Substring(Constants.POS_FLG_TIMESALES, 1).Equals(PULL_PROTOCOL_TRUE_VALUE);
+            tradeButtons = flagsFromSnapShotParam.Substring(Constants.POS_FLG_TRADE, 1).Equals(PULL_PROTOCOL_TRUE_VALUE);
+            string szBookLevels = flagsFromSnapShotParam.Substring(Constants.POS_FLG_LIVELLIBOOK, 2);
             try
             {
                 int nBookLevels = int.Parse(szBookLevels);

@@ -89,7 +89,7 @@ namespace XRemoting.Push
             buffer[1] = (byte)contentMode;
             buffer[2] = (byte)contentType;
             buffer[3] = (byte)serviceID;
-            buffer[4] = (byte)(Math.Ceiling((double)(Content.Length / 256)));
+            buffer[4] = (byte)(Content.Length / 256);
             buffer[5] = (byte)(Content.Length % 256);
             Buffer.BlockCopy(Content, 0, buffer, 6, Content.Length);
             buffer[buffer.Length - 1] = EXT;
