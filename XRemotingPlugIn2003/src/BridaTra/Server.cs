@@ -82,8 +82,7 @@ namespace BridaTra
         /// </summary>
         private static string GetSubKeyName(Type type)
         {
-            string s = "CLSID\\{" + type.GUID.ToString().ToUpper() + "}\\Programmable";
-            return s;
+            return "CLSID\\{" + type.GUID.ToString().ToUpper() + "}\\Programmable";
         }
 
         public static void ServerDispose()

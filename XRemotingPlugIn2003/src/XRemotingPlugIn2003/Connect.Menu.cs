@@ -16,10 +16,10 @@ namespace XRemotingPlugIn2003
             MenuBarItem = (CommandBarPopup)MainMenuBar.Controls.Add(MsoControlType.msoControlPopup, missing, missing, missing, true);
             MenuBarItem.Caption = "Zenvirel Trading Bridge";
 
-            MenuItem1 = AddMenuItem("Login", new _CommandBarButtonEvents_ClickEventHandler(Login_Handler));
-            MenuItem2 = AddMenuItem("Sottoscrizioni", new _CommandBarButtonEvents_ClickEventHandler(Subscribe_Handler));
-            MenuItem3 = AddMenuItem("Monitor", new _CommandBarButtonEvents_ClickEventHandler(Monitor_Handler));
-            MenuItem4 = AddMenuItem("Versione", new _CommandBarButtonEvents_ClickEventHandler(Version_Handler));
+            LoginMenuItem = AddMenuItem("Login", new _CommandBarButtonEvents_ClickEventHandler(Login_Handler));
+            SubscribeMenuItem = AddMenuItem("Sottoscrizioni", new _CommandBarButtonEvents_ClickEventHandler(Subscribe_Handler));
+            MonitorMenuItem = AddMenuItem("Monitor", new _CommandBarButtonEvents_ClickEventHandler(Monitor_Handler));
+            VersionMenuItem = AddMenuItem("Versione", new _CommandBarButtonEvents_ClickEventHandler(Version_Handler));
         }
 
         private CommandBarButton AddMenuItem(string caption, _CommandBarButtonEvents_ClickEventHandler handler)

@@ -42,11 +42,10 @@ namespace XRemotingPlugIn2003
         private CommandBarPopup MenuBarItem;
 
         //def degli item del menu
-        private CommandBarButton MenuItem1;
-        private CommandBarButton MenuItem2;
-        private CommandBarButton MenuItem3;
-        private CommandBarButton MenuItem4;
-        private CommandBarButton MenuItem5;
+        private CommandBarButton LoginMenuItem;
+        private CommandBarButton SubscribeMenuItem;
+        private CommandBarButton MonitorMenuItem;
+        private CommandBarButton VersionMenuItem;
 
         private object applicationObject;
         private object addInInstance;
@@ -56,8 +55,7 @@ namespace XRemotingPlugIn2003
         {
             // The session is set up in the constructor, so it exists before any menu item can be
             // used.
-            OrderExecutionMode ex = OrderExecutionMode.RealMode;
-            Session.Init(ex);
+            Session.Init(OrderExecutionMode.RealMode);
             Session.Proxy = WebRequest.DefaultWebProxy;
             Session.Proxy.Credentials = CredentialCache.DefaultNetworkCredentials;
             Session.LicenceInjection("<LICENCE_KEY>");

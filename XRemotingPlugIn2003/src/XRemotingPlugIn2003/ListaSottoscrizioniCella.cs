@@ -218,8 +218,7 @@ namespace XRemotingPlugIn2003
 				string marketcode = instrCode.Substring(0, i);
 				string stockcode = instrCode.Substring(i+1);
 
-				InstrumentKey instr = new InstrumentKey(stockcode, marketcode);
-				return instr;
+				return new InstrumentKey(stockcode, marketcode);
 			}
 			catch(Exception e)
 			{

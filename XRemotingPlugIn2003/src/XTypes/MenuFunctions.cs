@@ -20,7 +20,7 @@ namespace XTypes
     {
         private LoginData logData;
 
-        Thread thr;
+        Thread loginThread;
 
         // definizione del delegate da utilizzare per generare gli eventi
         public delegate void LoginCompletedHandler();
@@ -127,9 +127,9 @@ namespace XTypes
             loginParameter = lb;
             // The final login runs on a background thread so the forms stay responsive. A
             // background thread does not keep the process alive.
-            thr = new Thread(new ThreadStart(FineLogin));
-            thr.IsBackground = true;
-            thr.Start();
+            loginThread = new Thread(new ThreadStart(FineLogin));
+            loginThread.IsBackground = true;
+            loginThread.Start();
         }
 
         /// <summary>
