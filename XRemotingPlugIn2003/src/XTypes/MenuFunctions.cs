@@ -103,7 +103,7 @@ namespace XTypes
         }
 
         /// <summary>
-        /// Secure mode passes the requested character positions p1 and p2 to Login2. Every other
+        /// Secure mode passes the requested character positions firstPosition and secondPosition to Login2. Every other
         /// mode goes to Login3 with the login bag only.
         /// </summary>
         public void Login1OK(LoginData ld)
@@ -111,13 +111,13 @@ namespace XTypes
             logData = ld;
             if (logData.mode == LoginMode.LoginWithPassword)
             {
-                Login2 l = new Login2(logData.p1, logData.p2, logData.logbag);
+                Login2 l = new Login2(logData.firstPosition, logData.secondPosition, logData.loginBag);
                 l.Login2Complete += new Login2.Login2CompleteHandler(Login2OK);
                 l.Show();
             }
             else
             {
-                Login3 l = new Login3(logData.logbag);
+                Login3 l = new Login3(logData.loginBag);
                 l.Login2Complete += new Login3.Login2CompleteHandler(Login2OK);
                 l.Show();
             }

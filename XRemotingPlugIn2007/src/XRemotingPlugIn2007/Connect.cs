@@ -46,8 +46,7 @@ namespace XRemotingPlugIn2007
 		{
             // The session is prepared in the constructor, before Excel calls OnConnection, so
             // ribbon actions find it ready.
-            XRemoting.OrderExecutionMode mt = XRemoting.OrderExecutionMode.RealMode;
-            XRemoting.Session.Init(mt);
+            XRemoting.Session.Init(XRemoting.OrderExecutionMode.RealMode);
             XRemoting.Session.Proxy = System.Net.WebRequest.DefaultWebProxy;
             XRemoting.Session.Proxy.Credentials = CredentialCache.DefaultNetworkCredentials;
 
@@ -83,8 +82,7 @@ namespace XRemotingPlugIn2007
 
                 // Matches this thread's parsing and formatting to Excel's UI language. Other
                 // threads keep their own culture.
-                CultureInfo ci = new CultureInfo(xlApp.LanguageSettings[Microsoft.Office.Core.MsoAppLanguageID.msoLanguageIDUI]);
-                Thread.CurrentThread.CurrentCulture = ci;
+                Thread.CurrentThread.CurrentCulture = new CultureInfo(xlApp.LanguageSettings[Microsoft.Office.Core.MsoAppLanguageID.msoLanguageIDUI]);
 
                 xlApp.Evaluate("=test()");
 
@@ -180,16 +178,16 @@ namespace XRemotingPlugIn2007
 			strBuilder.Append("<tab id=\"ZenvirelTradingBridge\" label=\"Zenvirel Trading Bridge\">");
 			
         	strBuilder.Append("<group id=\"Collegamento\" label=\"Collegamento\">");
-		    strBuilder.Append("<button id=\"But1\" label=\"Login\" size=\"large\" onAction=\"but1\" />");
+		    strBuilder.Append("<button id=\"But1\" label=\"Login\" size=\"large\" onAction=\"Login_Handler\" />");
         	strBuilder.Append("</group >");
         	
 			strBuilder.Append("<group id=\"Sottoscrizioni\" label=\"Sottoscrizioni\">");
-		    strBuilder.Append("<button id=\"But3\" label=\"Wizard\" size=\"large\" onAction=\"but3\" />");
+		    strBuilder.Append("<button id=\"But3\" label=\"Wizard\" size=\"large\" onAction=\"Subscribe_Handler\" />");
         	strBuilder.Append("</group >");
         	
 			strBuilder.Append("<group id=\"Strumenti\" label=\"Strumenti\">");
-		    strBuilder.Append("<button id=\"But4\" label=\"Controllo parametri\" size=\"large\" onAction=\"but4\" />");
-		    strBuilder.Append("<button id=\"But5\" label=\"Controllo versione\" size=\"large\" onAction=\"but5\" />");
+		    strBuilder.Append("<button id=\"But4\" label=\"Controllo parametri\" size=\"large\" onAction=\"Monitor_Handler\" />");
+		    strBuilder.Append("<button id=\"But5\" label=\"Controllo versione\" size=\"large\" onAction=\"Version_Handler\" />");
         	strBuilder.Append("</group >");
         	
 			strBuilder.Append("</tab>");
@@ -201,22 +199,22 @@ namespace XRemotingPlugIn2007
 			return strBuilder.ToString();
 		}
 
-		public void but1(IRibbonControl control)
+		public void Login_Handler(IRibbonControl control)
 		{
             _logger.LogData("MENU", "LOGINCALLED", "", "", "");
             MenuManagement.Login();
 		}
-		public void but3(IRibbonControl control)
+		public void Subscribe_Handler(IRibbonControl control)
 		{
             _logger.LogData("MENU", "WIZARDCALLED", "", "", "");
             MenuManagement.Sottoscrivi();
 		}
-		public void but4(IRibbonControl control)
+		public void Monitor_Handler(IRibbonControl control)
 		{
             _logger.LogData("MENU", "MONITORCALLED", "", "", "");
             MenuManagement.Aggiornamento();
 		}
-		public void but5(IRibbonControl control)
+		public void Version_Handler(IRibbonControl control)
 		{
             _logger.LogData("MENU", "VERSIONCHECKCALLED", "", "", "");
             MenuManagement.Versione();

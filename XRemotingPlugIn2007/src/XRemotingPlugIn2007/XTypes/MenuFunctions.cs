@@ -55,7 +55,7 @@ namespace XRemotingPlugIn2007.XTypes
         
         private LoginData logData;
 
-        private System.Threading.Thread thr;
+        private System.Threading.Thread loginThread;
 
 #endregion
 
@@ -142,13 +142,13 @@ namespace XRemotingPlugIn2007.XTypes
             
             if (this.logData.mode == LoginMode.LoginWithPassword)
             {
-                BridaTra.Login2 frmLogin2 = new Login2(logData.p1, this.logData.p2, this.logData.logbag);
+                BridaTra.Login2 frmLogin2 = new Login2(logData.firstPosition, this.logData.secondPosition, this.logData.loginBag);
                 frmLogin2.Login2Complete += new Login2.Login2CompleteHandler(Login2OK);
                 frmLogin2.Show();
             }
             else
             {
-                BridaTra.Login3 frmLogin3 = new Login3(this.logData.logbag);
+                BridaTra.Login3 frmLogin3 = new Login3(this.logData.loginBag);
                 frmLogin3.Login2Complete += new Login3.Login2CompleteHandler(Login2OK);
                 frmLogin3.Show();
             }
@@ -161,9 +161,9 @@ namespace XRemotingPlugIn2007.XTypes
         public void Login2OK(XRemoting.Data.LoginBag lb)
         {
             this.loginParameter = lb;
-            this.thr = new System.Threading.Thread(new System.Threading.ThreadStart(this.FineLogin));
-            this.thr.IsBackground = true;
-            this.thr.Start();
+            this.loginThread = new System.Threading.Thread(new System.Threading.ThreadStart(this.FineLogin));
+            this.loginThread.IsBackground = true;
+            this.loginThread.Start();
         }
 
         /// <summary>

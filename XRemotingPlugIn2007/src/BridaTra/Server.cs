@@ -49,8 +49,7 @@ namespace BridaTra{
 
         private static string GetSubKeyName(Type type)
         {
-            string subKeyName = "CLSID\\{" + type.GUID.ToString().ToUpper() + "}\\Programmable";
-            return subKeyName;
+            return "CLSID\\{" + type.GUID.ToString().ToUpper() + "}\\Programmable";
         }
 
         public Server()

@@ -245,8 +245,7 @@ namespace XRemotingPlugIn2007
                 int delimiter = instrCode.IndexOf("_");
                 string market = instrCode.Substring(0, delimiter);
                 string stock = instrCode.Substring(delimiter + 1);
-                InstrumentKey strum = new InstrumentKey(stock, market);
-                return strum;
+                return new InstrumentKey(stock, market);
             }
             catch(Exception e)
             {
