@@ -94,8 +94,7 @@ namespace XRemotingPlugIn2007UDF.XTypes
                 }
                 if (!fi.Exists)
                 {
-                    var fi2 = fi.Create();
-                    fi2.Close();
+                    fi.Create().Close();
                 }
                 _logFileName = value;
             }
