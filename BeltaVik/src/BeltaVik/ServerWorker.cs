@@ -63,8 +63,7 @@ namespace BeltaVik
         void LOG(string s)
         {
             DateTime now = DateTime.Now;
-            string s1 = now.ToShortDateString() + " " + now.ToLongTimeString() + " - " + s;
-            Console.WriteLine(s1);
+            Console.WriteLine(now.ToShortDateString() + " " + now.ToLongTimeString() + " - " + s);
         }
 
         /// <summary>
@@ -361,14 +360,14 @@ namespace BeltaVik
                 }
 
                 // get the unique key corresponding to the two values
-                string cm = codice + "|" + mercato;
+                string nomeStrumento = codice + "|" + mercato;
 
                 // get the price structure corresponding to the key
                 Prezzo prezzo = null;
-                if (hashPrezzi.ContainsKey(cm))
+                if (hashPrezzi.ContainsKey(nomeStrumento))
                 {
                     // Updated in place, so on a parse error the entry keeps its earlier values.
-                    prezzo = (Prezzo)hashPrezzi[cm];
+                    prezzo = (Prezzo)hashPrezzi[nomeStrumento];
                 }
                 if (prezzo == null)
                 {
@@ -389,10 +388,10 @@ namespace BeltaVik
                         if (f.Name == "VOLUME" && f.Content != null) prezzo.volume = UInt32.Parse(f.Content.ToString());
                     }
 
-                    hashPrezzi[cm] = prezzo;
+                    hashPrezzi[nomeStrumento] = prezzo;
 
                     // send notification
-                    string txt = cm + "|" + prezzo.risultato();
+                    string txt = nomeStrumento + "|" + prezzo.risultato();
                     WriteNotification(connection, txt, txt.Length);
                 }
             }

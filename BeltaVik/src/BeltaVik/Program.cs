@@ -25,10 +25,10 @@ namespace BeltaVik
 		[STAThread]
 		static void Main(string[] args)
 		{
-			string dir = System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\PrinoTec.it\\Logs\\BeltaVik.txt";
+			string logFileName = System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\PrinoTec.it\\Logs\\BeltaVik.txt";
 			// From here on, console output goes to this log file. The file is truncated on each
 			// start, and the Logs folder must already exist.
-			using (OutToFile pf = new OutToFile(dir))
+			using (OutToFile pf = new OutToFile(logFileName))
 			{
 				bool askNew;
 
@@ -107,11 +107,9 @@ namespace BeltaVik
 				{
 					string dateValue = setting.Substring(6);
 
-					string pattern = "yyyy-MM-dd";
-					CultureInfo culture = CultureInfo.InvariantCulture;
 					// Any other layout throws FormatException. For example, -date=1980-03-15 is
 					// accepted.
-					loginParameter.BirthDay = DateTime.ParseExact(dateValue, pattern, culture);
+					loginParameter.BirthDay = DateTime.ParseExact(dateValue, "yyyy-MM-dd", CultureInfo.InvariantCulture);
 				}
 				if (setting.IndexOf("-pin=") == 0)
 				{
