@@ -420,10 +420,10 @@ namespace XRemoting.Data
                 // This assumes the keys are exactly ROW0 to ROWn-1. If the key count is larger
                 // than the ROW keys present, the lookup returns null and Split throws. For
                 // example, "x#Price:\t#10.5" gives "Price:  10.5" (the tab becomes a space).
-                string[] MyReplyParams = responsePart["ROW" + i.ToString()].Split(separator);
-                if (MyReplyParams.Length >= 3 &&
-                    MyReplyParams[2] != "{replaceWithProductDesc}")
-                    order.OrderSummary.Add(MyReplyParams[1].Replace("\t", " ") + MyReplyParams[2]);
+                string[] replyParams = responsePart["ROW" + i.ToString()].Split(separator);
+                if (replyParams.Length >= 3 &&
+                    replyParams[2] != "{replaceWithProductDesc}")
+                    order.OrderSummary.Add(replyParams[1].Replace("\t", " ") + replyParams[2]);
             }
         }
         private void ManageOrderSummaryModifyStep1(SnapshotResponse responsePart, Order order)

@@ -14,15 +14,15 @@ namespace XRemoting.Snapshot
         private bool tradeButtons;
         private int bookLevels;
 
-        public bool Equals(Flags flags2)
+        public bool Equals(Flags other)
         {
-            return this.push == flags2.push
-            && this.alarms == flags2.alarms
-            && this.graphs == flags2.graphs
-            && this.timeSales == flags2.timeSales
-            && this.tradeButtons == flags2.tradeButtons
-            && this.bookLevels == flags2.bookLevels
-            && this.profile == flags2.profile;
+            return this.push == other.push
+            && this.alarms == other.alarms
+            && this.graphs == other.graphs
+            && this.timeSales == other.timeSales
+            && this.tradeButtons == other.tradeButtons
+            && this.bookLevels == other.bookLevels
+            && this.profile == other.profile;
         }
 
         public bool IsPushEnabled

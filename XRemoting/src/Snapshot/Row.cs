@@ -495,8 +495,7 @@ namespace XRemoting.Snapshot
     
         public static string EscapeForNonHtmlDevices(string data)
         {
-            string s = Regex.Replace(data, "<br>", string.Empty, RegexOptions.IgnoreCase);
-            return s;
+            return Regex.Replace(data, "<br>", string.Empty, RegexOptions.IgnoreCase);
         }
     }
 }
