@@ -76,8 +76,8 @@ namespace BridaTra
 				XRemoting.Session.Login(loginParameter);
 				if (loginParameter.LoginMode == XRemoting.LoginMode.LoginWithPassword)
 				{
-					// In PinSaved mode the two character positions returned by the server are
-					// passed on as strings. In TotalPin mode they are passed as empty strings.
+					// In password mode the two character positions returned by the server are
+					// passed on as strings. In token mode they are passed as empty strings.
 					pass1 = loginParameter.FirstCharacterPosition.ToString();
 					pass2 = loginParameter.SecondCharacterPosition.ToString();
 					// Login1Complete is raised without a null check, so a caller must subscribe

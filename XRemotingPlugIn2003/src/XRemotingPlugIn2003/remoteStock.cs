@@ -15,7 +15,7 @@ namespace XRemotingPlugIn2003
 	public class remoteStock
 	{
 		/// <summary>
-		/// PRICE pairs with Info, BOOK with Book, EXTENDEDBOOK with ExtInfo; ModifyTablesNumber
+		/// PRICE pairs with Price, BOOK with Book, EXTENDEDBOOK with ExtendedBook; ModifyTablesNumber
 		/// relies on this pairing.
 		/// </summary>
 		public remoteServiceStock subscribedPrice = new remoteServiceStock(SubscriptionType.Price);		//prezzi

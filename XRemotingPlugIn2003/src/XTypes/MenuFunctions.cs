@@ -50,7 +50,7 @@ namespace XTypes
                 loginParameter.Pin = "<PIN>";
                 Session.Login(loginParameter);
 
-                // Only Secure mode makes a second Login call. It sends the two password characters
+                // Only password mode makes a second Login call. It sends the two password characters
                 // at the positions the first call returned. The positions are 1-based, so position
                 // 3 reads array index 2.
                 if (loginParameter.LoginMode == LoginMode.LoginWithPassword)
@@ -103,8 +103,8 @@ namespace XTypes
         }
 
         /// <summary>
-        /// Secure mode passes the requested character positions firstPosition and secondPosition to Login2. Every other
-        /// mode goes to Login3 with the login bag only.
+        /// Password mode passes the requested character positions firstPosition and
+        /// secondPosition to Login2. Every other mode goes to Login3 with the login bag only.
         /// </summary>
         public void Login1OK(LoginData ld)
         {

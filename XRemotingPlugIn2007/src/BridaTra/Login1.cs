@@ -217,7 +217,7 @@ namespace BridaTra
 
                 XRemoting.Session.Login(loginParameter);
 
-                // Only Advanced mode carries password positions. Light mode passes empty strings.
+                // Only password mode carries password positions. Token mode passes empty strings.
                 if (loginParameter.LoginMode == XRemoting.LoginMode.LoginWithPassword)
                 {
                     pass1 = loginParameter.FirstCharacterPosition.ToString();

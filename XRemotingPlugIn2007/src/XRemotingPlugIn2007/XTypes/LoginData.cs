@@ -5,7 +5,7 @@ namespace XRemotingPlugIn2007.XTypes
 {
     /// <summary>
     /// Result of the first login step. firstPosition and secondPosition are the password positions as text, and are empty
-    /// in Light mode.
+    /// in token mode.
     /// </summary>
     public class LoginData
     {
