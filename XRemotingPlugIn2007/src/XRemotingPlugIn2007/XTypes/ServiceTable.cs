@@ -128,8 +128,7 @@ namespace XRemotingPlugIn2007.XTypes
 
 			if(ValuesHT.ContainsKey(mktInstr) && ((Hashtable)ValuesHT[mktInstr]).ContainsKey(elemName))
 			{
-				return ((Hashtable)ValuesHT[mktInstrElem.Substring(0, posLastPoint)])
-					[mktInstrElem.Substring(posLastPoint+1)];
+				return ((Hashtable)ValuesHT[mktInstr])[elemName];
 			}
 			else if(!IdDefined(elemName, service))
 			{
